@@ -1,0 +1,54 @@
+using co.com.lorvoro.sign.exception;
+using System;
+
+namespace co.com.lorvoro.certitoken
+{
+    /// <summary>
+    /// Marked serializable so an instance can be serialized with whatever object holds this
+    /// configuration.
+    /// </summary>
+    [Serializable]
+    public class CertiTokenConfiguration
+    {
+        private String URL_MS_SIGN, URL_MS_LIST_CERTIFICATE;
+        
+        public CertiTokenConfiguration(String uRL_MS_SIGN, String uRL_MS_LIST_CERTIFICATE)
+        {
+            this.URL_MS_SIGN = uRL_MS_SIGN;
+            this.URL_MS_LIST_CERTIFICATE = uRL_MS_LIST_CERTIFICATE;
+        }
+
+        /// <summary>
+        /// Throws only when both URLs are null, or both are empty strings. A configuration with
+        /// just one URL set passes.
+        /// </summary>
+        public void validate()
+        {
+            if (URL_MS_SIGN == null && URL_MS_LIST_CERTIFICATE == null)
+                throw new SignatureParametersException("La URL de firma o de Listar los certificados para CertiToken no puede ser nula");
+
+            if ("".Equals(URL_MS_SIGN) && "".Equals(URL_MS_LIST_CERTIFICATE))
+                throw new SignatureParametersException("La URL de firma o de Listar los certificados para CertiToken no puede ser vacia");
+        }
+
+        public string getURL_MS_SIGN()
+        {
+            return URL_MS_SIGN;
+        }
+
+        public void setURL_MS_SIGN(string uRL_MS_SIGN)
+        {
+            URL_MS_SIGN = uRL_MS_SIGN;
+        }
+
+        public string getURL_MS_LIST_CERTIFICATE()
+        {
+            return URL_MS_LIST_CERTIFICATE;
+        }
+
+        public void setURL_MS_LIST_CERTIFICATE(string uRL_MS_LIST_CERTIFICATE)
+        {
+            URL_MS_LIST_CERTIFICATE = uRL_MS_LIST_CERTIFICATE;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace co.com.lorvoro.exception
+{
+    [Serializable]
+    internal class VerifyCertificatesInitException : System.Exception
+    {
+
+        public VerifyCertificatesInitException()
+        {
+        }
+    }
+}

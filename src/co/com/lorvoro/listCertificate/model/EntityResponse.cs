@@ -1,0 +1,37 @@
+namespace co.com.lorvoro.listCertificate.model
+{
+    public abstract class EntityResponse
+    {
+        private bool _IsSuccess;
+
+        /// <summary>
+        /// Atributo que contiene el estado de la peticion
+        /// </summary>
+        public bool IsSuccess { get => _IsSuccess; set => _IsSuccess = value; }
+
+        /// <summary>
+        /// Metodo que devuelve un getListCertificates
+        /// </summary>
+        public Entity Entity
+        {
+            get
+            {
+                // Throws InvalidCastException when the instance is an ErrorResponse. Check
+                // IsSuccess first.
+                Entity entity = (Entity)((object)(this));
+                return entity;
+
+            }
+        }
+        public ErrorResponse ErrorResponse
+        {
+            get
+            {
+                // Throws InvalidCastException when the instance is an Entity.
+                ErrorResponse error = (ErrorResponse)((object)(this));
+                return error;
+
+            }
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using co.com.lorvoro.commons;
+using co.com.lorvoro.commons.response;
+using co.com.lorvoro.exception;
+using co.com.lorvoro.sign.exception;
+using co.com.lorvoro.verify.certificates.revocation;
+using co.com.lorvoro.verify.signatures;
+using iTextSharpCert.text;
+using iTextSharpCert.text.pdf;
+
+namespace co.com.lorvoro.sign.pdf
+{
+    [Serializable]
+    public class PdfSignVerify
+    {
+        public static List<MessageResponse> verifyPDF(byte[] signature, PdfSignatureAppearance sapy, RevocationVerify revocation, bool isCypher, string passwordOwner)
+        {
+            List<MessageResponse> messages = new List<MessageResponse>();
+
+            PdfDictionary dic = new PdfDictionary();
+            dic.Put(PdfName.CONTENTS, new PdfString(signature).SetHexWriting(true));
+
+            MemoryStream os;
+            try
+            {
+                os = sapy.CloseClone(dic);
+            }
+            catch (IOException e)
+            {
+                MessageResponse message = new MessageResponse();
+                message.setCodigo("S0710");
+                message.setMensaje(SignException.getMessage("S0710"));
+                message.setTrace(SignException.getStackTrace(e));
+                messages.Add(message);
+                return messages;
+            }
+            catch (DocumentException e)
+            {
+                MessageResponse message = new MessageResponse();
+                message.setCodigo("S0711");
+                message.setMensaje(SignException.getMessage("S0711"));
+                message.setTrace(SignException.getStackTrace(e));
+                messages.Add(message);
+                return messages;
+            }
+            byte[] sign = null;
+            try
+            {
+                sign = os.ToArray();
+            }
+            catch (IOException e)
+            {
+                MessageResponse message = new MessageResponse();
+                message.setCodigo("S0711");
+                message.setMensaje(SignException.getMessage("S0711"));
+                message.setTrace(SignException.getStackTrace(e));
+                messages.Add(message);
+                return messages;
+            }
+
+            SignParameters signParameters = new SignParameters();
+            signParameters.DocumentSigned = sign;
+
+            if (isCypher)
+            {
+                signParameters.PdfPasswordCypher = passwordOwner;
+            }
+
+            signParameters.RevocationValidation = revocation;
+
+            string type = VerifySignFactory.PDFFile;
+
+            VerifySign verifier = null;
+
+            try
+            {
+                verifier = VerifySignFactory.GetVerifier(type, signParameters);
+            }
+            catch (VerifyCertificatesInitException e)
+            {
+                MessageResponse message = new MessageResponse();
+                message.setCodigo("S0108");
+                message.setMensaje(SignException.getMessage("S0108") + " " + e.Message);
+                message.setTrace(SignException.getStackTrace(e));
+                messages.Add(message);
+                return messages;
+            }
+            catch (Exception e)
+            {
+                MessageResponse message = new MessageResponse();
+                message.setCodigo("S0108");
+                message.setMensaje(SignException.getMessage("S0108") + " " + e.Message);
+                message.setTrace(SignException.getStackTrace(e));
+                messages.Add(message);
+                return messages;
+            }
+
+            ProcessResponseVerify verifyMsg = verifier.verifyDocument(true);
+
+            if (!verifyMsg.isExito())
+            {
+                messages.AddRange(verifyMsg.getMessageResponse());
+            }
+
+            return messages;
+        }
+    }
+}
