@@ -83,6 +83,11 @@ namespace co.com.lorvoro.sign.pdf
             pdfParametersSignature = new PdfParametersSignature();
         }
 
+        public PdfParameters(byte[] bytesToSign, RevocationVerify revocationVerify, CertificateConfiguration certificateConf)
+            : this(bytesToSign, revocationVerify, certificateConf, null)
+        {
+        }
+
         /// <summary>
         /// Use this for an input PDF that is already password protected, so validate opens it with
         /// this password. Output encryption is set separately with setEncryption.

@@ -364,7 +364,7 @@ namespace co.com.lorvoro.sign.pkcs7
 
                 signedDataGenerator.AddCertificates(x509Store);
 
-                AttributeTable attributeTable = new AttributeTable(v);
+                Org.BouncyCastle.Asn1.Cms.AttributeTable attributeTable = new Org.BouncyCastle.Asn1.Cms.AttributeTable(v);
 
                 CmsAttributeTableGenerator tableGenerator = new DefaultSignedAttributeTableGenerator(attributeTable);
 

@@ -7,9 +7,7 @@ using co.com.lorvoro.exception;
 using co.com.lorvoro.sign.exception;
 using co.com.lorvoro.verify.certificates.revocation;
 using co.com.lorvoro.verify.signatures;
-using co.com.lorvoro.verify.util;
 using co.com.lorvoro.commons.response;
-using co.com.lorvoro.verify.signatures.formats.pkcs7;
 
 namespace co.com.lorvoro.sign.pkcs7
 {

@@ -1,6 +1,4 @@
-using co.com.lorvoro.clients;
 using co.com.lorvoro.commons;
-using co.com.lorvoro.commons.certificates.crl;
 using co.com.lorvoro.kronos;
 using co.com.lorvoro.kronos.authentications;
 using co.com.lorvoro.sign.exception;

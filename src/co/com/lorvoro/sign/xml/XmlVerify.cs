@@ -8,11 +8,8 @@ using co.com.lorvoro.exception;
 using System.Xml.XPath;
 using System.Xml.Schema;
 using co.com.lorvoro.verify.certificates.revocation;
-using co.com.lorvoro.verify.pdf.parameters;
 using co.com.lorvoro.commons.response;
 using co.com.lorvoro.verify.signatures;
-using co.com.lorvoro.verify.certificates;
-using co.com.lorvoro.verify.time.stamp;
 
 namespace co.com.lorvoro.sign.xml
 {

@@ -5,7 +5,6 @@ using System.IO;
 using System.Security.Cryptography;
 using co.com.lorvoro.sign.utils;
 using co.com.lorvoro.sign;
-using co.com.lorvoro.sign.ds.util;
 using NUnit.Framework;
 using co.com.lorvoro.verify.certificates.revocation;
 using Org.BouncyCastle.X509;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Security.Cryptography;
 using co.com.lorvoro.sign.utils;
 using co.com.lorvoro.sign;
-using co.com.lorvoro.sign.ds.util;
 using NUnit.Framework;
 using co.com.lorvoro.verify.certificates.revocation;
 using System.Security.Cryptography.X509Certificates;
@@ -14,7 +13,6 @@ using co.com.lorvoro.commons;
 using System.Security;
 using co.com.lorvoro.sign.exception;
 using co.com.lorvoro.sign.xml;
-using co.com.lorvoro.sign.ds.processor;
 using com.lorvoro.sign.certificate;
 
 namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
