@@ -77,7 +77,7 @@ namespace co.com.lorvoro.sign.pdf
                 string documentNameToSign = "";
 
                 response.Add(LtvVerify.ltv(documentNameToSign, File.ReadAllBytes(pdf2SignPath),
-                     TSAsPath, timeStamp, verify, ref cache));
+                     TSAsPath, timeStamp, verify, ref cache, null));
                 
                 foreach (ProcessResponseSign sign in response)
                 {

@@ -164,9 +164,9 @@ namespace co.com.lorvoro.sign.utils
 
             XmlSerializer serializer = new XmlSerializer(typeof(ElectronicSignatureBiometricData));
             MemoryStream memoryStream = new MemoryStream();
-            // The writer is never flushed, so ToArray may miss data still held in its buffer.
             StreamWriter w = new StreamWriter(memoryStream, Encoding.Default);
             serializer.Serialize(w, electronicSignature);
+            w.Flush();
 
             byte[] informacion = memoryStream.ToArray();
             return informacion;
@@ -192,6 +192,7 @@ namespace co.com.lorvoro.sign.utils
             MemoryStream memoryStream = new MemoryStream();
             StreamWriter w = new StreamWriter(memoryStream, Encoding.Default);
             serializer.Serialize(w, electronicSignature);
+            w.Flush();
 
             return memoryStream.ToArray();
         }

@@ -195,9 +195,9 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
                 global::co.com.lorvoro.sign.certificate.CertificateConfiguration certi2 = new CertificateFromPath(pkcs12Path, pkcs12PasswordString);
 
                 string pathUsed = @"C:\Users\usuario.demo\Documents\Escritorio\Backup\prueba\te.txt";
-                Stream file = new System.IO.FileStream(pathUsed, System.IO.FileMode.Open);
+                FileStream file = new System.IO.FileStream(pathUsed, System.IO.FileMode.Open);
                 // FileMode.Create truncates any existing .p7z next to the source file.
-                Stream end = new System.IO.FileStream(pathUsed + ".p7z", System.IO.FileMode.Create);
+                FileStream end = new System.IO.FileStream(pathUsed + ".p7z", System.IO.FileMode.Create);
                 SignatureParameters pkcs7 = new global::co.com.lorvoro.sign.pkcs7.PKCS7Parameters(file, end, revocationVerify, certi2, null, atthached);
                 ((global::co.com.lorvoro.sign.pkcs7.PKCS7Parameters)pkcs7).FileNameAndExtension = fileToSignName;
 
