@@ -200,7 +200,7 @@ namespace StubServers
                 Console.WriteLine("  CertiToken list:  " + s.ListUrl);
                 Console.WriteLine("  Signer serial:    " + s.SignerSerial);
                 Console.WriteLine("  Signer issuer:    " + s.SignerIssuer);
-                Console.WriteLine("  PKI folder:       " + s.Pki.Folder + "  (PKCS#12 password " + TestPki.Password + ")");
+                Console.WriteLine("  PKI folder:       " + s.Pki.Folder + "  (PKCS#12 password " + s.Pki.Password + ")");
                 Console.WriteLine("Press Enter to stop.");
                 if (Console.ReadLine() == null) Thread.Sleep(Timeout.Infinite);
             }
