@@ -35,7 +35,10 @@ namespace SignDotNet.Tests
         {
             X509Store store = new X509Store(storeName, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
-            store.RemoveRange(store.Certificates);
+            foreach (X509Certificate2 certificate in new X509Certificate2Collection(store.Certificates))
+            {
+                store.Remove(certificate);
+            }
             store.Close();
         }
 

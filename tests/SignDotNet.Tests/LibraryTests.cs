@@ -57,6 +57,14 @@ namespace SignDotNet.Tests
             String file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
             File.WriteAllText(file, "<nota>detached</nota>");
             XmlDetachedParameters parameters = new XmlDetachedParameters(null, Env.Certificate(Env.Pki.SignerP12), new Uri(file).AbsoluteUri);
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                // Mono's SignedXml resolves no reference outside the document, so the signer reports it.
+                parameters.setVerifyDocument(false);
+                ProcessResponseSign refused = Env.Signer(SignFactory.XMLDetached, parameters).signData()[0];
+                Assert.AreEqual("S0207", refused.getMessageResponse().First.Value.getCodigo());
+                return;
+            }
             XmlDocument signed = SignXml(SignFactory.XMLDetached, parameters);
 
             Assert.IsTrue(CheckSignature(signed));
