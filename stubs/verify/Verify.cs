@@ -2,7 +2,6 @@
 // PDF signatures, certificate validity and revocation, with only the members the library calls.
 using System;
 using System.IO;
-using System.Security.Cryptography.X509Certificates;
 using co.com.lorvoro.commons.response;
 using co.com.lorvoro.verify.certificates.revocation;
 
@@ -24,8 +23,8 @@ namespace co.com.lorvoro.verify.certificates.revocation
         }
 
         public RevocationVerify(String type, DateTime validationDate, String crlPathDirectory, Object unused)
+            : this(ParseType(type), validationDate, crlPathDirectory)
         {
-            throw new NotImplementedException("issue 3");
         }
 
         public RevocationVerify(VerifyType type, DateTime validationDate)
@@ -35,13 +34,28 @@ namespace co.com.lorvoro.verify.certificates.revocation
 
         public RevocationVerify(VerifyType type, DateTime validationDate, String crlPathDirectory)
         {
-            throw new NotImplementedException("issue 3");
+            Type = type;
+            ValidationDate = validationDate;
+            CrlPathDirectory = crlPathDirectory;
+            Crl = type != VerifyType.OCSP_ONLY;
+            Ocsp = type != VerifyType.CRL_ONLY;
         }
 
         public bool Crl { get; set; }
         public bool Ocsp { get; set; }
         public String CrlPathDirectory { get; set; }
-        public DateTime ValidationDate { get; set; }
+        internal DateTime ValidationDate { get; private set; }
+        internal VerifyType Type { get; private set; }
+
+        private static VerifyType ParseType(String type)
+        {
+            if (type == null || !Enum.IsDefined(typeof(VerifyType), type))
+            {
+                throw new ArgumentException("Tipo de verificación de revocación desconocido: '" + type
+                    + "'. Los tipos válidos son CRL_ONLY, OCSP_ONLY, OCSP_CRL y CRL_OCSP.", "type");
+            }
+            return (VerifyType)Enum.Parse(typeof(VerifyType), type);
+        }
     }
 }
 
@@ -58,7 +72,20 @@ namespace co.com.lorvoro.verify.signatures
 
     public abstract class VerifySign
     {
-        public abstract ProcessResponseVerify verifyDocument(bool verifyRevocation);
+        internal SignParameters Parameters;
+
+        /// <summary>Checks every signature and its certificate; revocation only when the argument is true.</summary>
+        public ProcessResponseVerify verifyDocument(bool verifyRevocation)
+        {
+            ProcessResponseVerify response = new ProcessResponseVerify();
+            CertificateCheck checker = new CertificateCheck(verifyRevocation ? Parameters.RevocationValidation : null,
+                Parameters.RevocationValidation != null ? Parameters.RevocationValidation.ValidationDate : DateTime.Now, response);
+            Verify(checker, response);
+            response.setExito(response.getMessageResponse().Count == 0);
+            return response;
+        }
+
+        internal abstract void Verify(CertificateCheck checker, ProcessResponseVerify response);
     }
 
     public static class VerifySignFactory
@@ -70,23 +97,25 @@ namespace co.com.lorvoro.verify.signatures
 
         public static VerifySign GetVerifier(String type, SignParameters parameters)
         {
-            throw new NotImplementedException("issue 3");
-        }
-    }
-}
-
-namespace co.com.lorvoro.verify.signatures.formats.pkcs7.LargeCMS
-{
-    public class SignedLargeCMS
-    {
-        public void EncodeAndSign(X509Certificate2 certificate, bool detached, FileStream input, FileStream output)
-        {
-            throw new NotImplementedException("issue 3");
-        }
-
-        public void coSignLargeFile(X509Certificate2 certificate, FileStream input, FileStream output)
-        {
-            throw new NotImplementedException("issue 3");
+            VerifySign verifier;
+            if (type == PKCS7AttachedFile || type == PKCS7DetachedFile)
+            {
+                verifier = new Pkcs7Verifier(type == PKCS7AttachedFile);
+            }
+            else if (type == XmlEnvelopedFile)
+            {
+                verifier = new XmlEnvelopedVerifier();
+            }
+            else if (type == PDFFile)
+            {
+                verifier = new PdfVerifier();
+            }
+            else
+            {
+                throw new ArgumentException("Tipo de verificador desconocido: " + type, "type");
+            }
+            verifier.Parameters = parameters;
+            return verifier;
         }
     }
 }
