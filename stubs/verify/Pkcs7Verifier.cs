@@ -56,7 +56,9 @@ namespace co.com.lorvoro.verify.signatures
                     }
                     if (attached)
                     {
-                        response.setDocumentClear((byte[])cms.SignedContent.GetContent());
+                        MemoryStream clear = new MemoryStream();
+                        cms.SignedContent.Write(clear);
+                        response.setDocumentClear(clear.ToArray());
                     }
                     signers = cms.GetSignerInfos();
                     certificates = cms.GetCertificates("Collection");

@@ -42,6 +42,13 @@ namespace SignDotNet.Tests
 
         private static int Signers(byte[] cms) { return new CmsSignedData(cms).GetSignerInfos().Count; }
 
+        private static byte[] Clear(CmsSignedData cms)
+        {
+            MemoryStream ms = new MemoryStream();
+            cms.SignedContent.Write(ms);
+            return ms.ToArray();
+        }
+
         [Test]
         public void SignData_Attached_CoSigned_Verified()
         {
@@ -51,7 +58,7 @@ namespace SignDotNet.Tests
             Assert.IsTrue(second.isExito(), Env.Messages(second));
             CmsSignedData cms = new CmsSignedData(second.getResultado());
             Assert.AreEqual(2, cms.GetSignerInfos().Count);
-            CollectionAssert.AreEqual(Content, (byte[])cms.SignedContent.GetContent());
+            CollectionAssert.AreEqual(Content, Clear(cms));
         }
 
         [Test]
@@ -134,7 +141,7 @@ namespace SignDotNet.Tests
             CollectionAssert.IsEmpty(PKCS7SignVerify.verifyPKCS7(joined, null, Env.Crl(), true));
 
             ProcessResponseSign plain = Sign(SignFactory.PKCS7Hash, Params(Content, true));
-            CollectionAssert.AreEqual(Content, (byte[])new CmsSignedData(plain.getResultado()).SignedContent.GetContent());
+            CollectionAssert.AreEqual(Content, Clear(new CmsSignedData(plain.getResultado())));
             CollectionAssert.IsEmpty(PKCS7SignVerify.verifyPKCS7(plain.getResultado(), null, Env.Crl(), true));
         }
 
@@ -146,7 +153,7 @@ namespace SignDotNet.Tests
             PKCS7Parameters p = new PKCS7Parameters(File.OpenRead(input), File.Create(output), Env.Crl(), new CertificateFromPath(Env.Pki.SignerP12, Env.Pki.Password), null, true);
             ProcessResponseSign r = Env.Signer(SignFactory.PKCS7Hash, p).signStream().Single();
             Assert.IsTrue(r.isExito(), Env.Messages(r));
-            CollectionAssert.AreEqual(Content, (byte[])new CmsSignedData(File.ReadAllBytes(output)).SignedContent.GetContent());
+            CollectionAssert.AreEqual(Content, Clear(new CmsSignedData(File.ReadAllBytes(output))));
         }
 
         [Test]
