@@ -126,19 +126,16 @@ namespace StubServers
             ctx.Response.OutputStream.Close();
         }
 
-        // RFC 3161. Basic credentials are optional, but checked when sent.
+        // RFC 3161. The authority has a user, so it takes only requests with its Basic credentials.
         void Tsa(HttpListenerContext ctx, byte[] body)
         {
             string auth = ctx.Request.Headers["Authorization"];
-            if (auth != null)
+            string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(TsaUser + ":" + TsaPassword));
+            if (auth == null || auth.Trim() != expected)
             {
-                string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(TsaUser + ":" + TsaPassword));
-                if (auth.Trim() != expected)
-                {
-                    ctx.Response.AddHeader("WWW-Authenticate", "Basic realm=\"tsa\"");
-                    Send(ctx, 401, "text/plain", Encoding.UTF8.GetBytes("Unauthorized"));
-                    return;
-                }
+                ctx.Response.AddHeader("WWW-Authenticate", "Basic realm=\"tsa\"");
+                Send(ctx, 401, "text/plain", Encoding.UTF8.GetBytes("Unauthorized"));
+                return;
             }
             TimeStampRequest req;
             try { req = new TimeStampRequest(body); }
