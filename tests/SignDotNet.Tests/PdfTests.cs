@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using co.com.lorvoro.commons;
+using co.com.lorvoro.kronos;
+using co.com.lorvoro.kronos.authentications;
 using co.com.lorvoro.sign;
 using co.com.lorvoro.sign.exception;
 using co.com.lorvoro.sign.interoperabilidad;
@@ -45,9 +47,7 @@ namespace SignDotNet.Tests
 
         internal static PdfParameters Params(byte[] pdf, String p12 = null)
         {
-            PdfParameters parameters = new PdfParameters(pdf, null, Env.Certificate(p12 ?? Env.Pki.SignerP12));
-            parameters.setVerifyDocument(false); // TEMP until verifier
-            return parameters;
+            return new PdfParameters(pdf, Env.Crl(), Env.Certificate(p12 ?? Env.Pki.SignerP12));
         }
 
         internal static ProcessResponseSign SignOne(PdfParameters parameters)
@@ -186,6 +186,33 @@ namespace SignDotNet.Tests
             List<ProcessResponseSign> responses = signer.joinPDFSignatures(signatures);
             Assert.IsTrue(responses[0].isExito(), Env.Messages(responses[0]));
             Verified(responses[0].getResultado(), 1);
+        }
+
+        internal static TSAProperties Tsa()
+        {
+            return new TSAProperties(Env.Servers.TsaUrl, null, "SHA-256", new TSAUserPassAuthentication(Env.Servers.TsaUser, Env.Servers.TsaPassword));
+        }
+
+        [Test]
+        public void SignatureCarriesATimestampToken()
+        {
+            PdfParameters parameters = Params(MakePdf(2));
+            parameters.TimeStampSettings = Tsa();
+            L.PdfReader reader = Verified(SignOne(parameters).getResultado(), 1);
+            byte[] contents = SignatureDictionary(reader).GetAsString(L.PdfName.Contents).GetOriginalBytes();
+            SignerInformation signer = new CmsSignedData(contents).GetSignerInfos().GetSigners().Cast<SignerInformation>().First();
+            Org.BouncyCastle.Tsp.TimeStampToken token = new Org.BouncyCastle.Tsp.TimeStampToken(new CmsSignedData(signer.UnsignedAttributes[Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.IdAASignatureTimeStampToken].AttrValues[0].GetEncoded()));
+            token.Validate(token.GetCertificates("Collection").GetMatches(token.SignerID).Cast<Org.BouncyCastle.X509.X509Certificate>().First());
+            CollectionAssert.AreEqual(Org.BouncyCastle.Security.DigestUtilities.CalculateDigest("SHA-256", signer.GetSignature()), token.TimeStampInfo.GetMessageImprintDigest());
+        }
+
+        [Test]
+        public void RevokedCertificateComesBackUnsuccessful()
+        {
+            List<ProcessResponseSign> responses = Env.Signer(SignFactory.PDF, Params(MakePdf(1), Env.Pki.RevokedP12)).signData();
+            Assert.IsFalse(responses[0].isExito());
+            Assert.IsNull(responses[0].getResultado());
+            Assert.IsNotEmpty(responses[0].getMessageResponse());
         }
 
         private static IEnumerable<TestCaseData> InvalidParameters()
