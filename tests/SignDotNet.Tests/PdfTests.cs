@@ -59,16 +59,29 @@ namespace SignDotNet.Tests
         }
 
         /// <summary>Opens the PDF again with the LGPL port and checks every signature; returns the reader.</summary>
-        internal static L.PdfReader Verified(byte[] pdf, int signatures, String password = null)
+        internal static L.PdfReader Verified(byte[] pdf, int signatures, String password = null, bool lastCoversAll = true)
         {
             L.PdfReader reader = password == null ? new L.PdfReader(pdf) : new L.PdfReader(pdf, Encoding.ASCII.GetBytes(password));
             IList<String> names = reader.AcroFields.GetSignatureNames();
             Assert.AreEqual(signatures, names.Count);
             foreach (String name in names)
             {
-                Assert.IsTrue(reader.AcroFields.VerifySignature(name).Verify(), name);
+                L.PdfDictionary sig = reader.AcroFields.GetSignatureDictionary(name);
+                if (!new L.PdfName("ETSI.RFC3161").Equals(sig.GetAsName(L.PdfName.Subfilter)))
+                {
+                    Assert.IsTrue(reader.AcroFields.VerifySignature(name).Verify(), name);
+                    continue;
+                }
+                // The port does not check document timestamps: the token must cover the signed byte ranges.
+                Org.BouncyCastle.Tsp.TimeStampToken token = new Org.BouncyCastle.Tsp.TimeStampToken(new CmsSignedData(sig.GetAsString(L.PdfName.Contents).GetOriginalBytes()));
+                token.Validate(token.GetCertificates("Collection").GetMatches(token.SignerID).Cast<Org.BouncyCastle.X509.X509Certificate>().First());
+                int[] range = sig.GetAsArray(L.PdfName.Byterange).ArrayList.Select(o => ((L.PdfNumber)o).IntValue).ToArray();
+                Org.BouncyCastle.Crypto.IDigest digest = Org.BouncyCastle.Security.DigestUtilities.GetDigest(token.TimeStampInfo.MessageImprintAlgOid);
+                digest.BlockUpdate(pdf, range[0], range[1]);
+                digest.BlockUpdate(pdf, range[2], range[3]);
+                CollectionAssert.AreEqual(Org.BouncyCastle.Security.DigestUtilities.DoFinal(digest), token.TimeStampInfo.GetMessageImprintDigest(), name);
             }
-            Assert.IsTrue(reader.AcroFields.SignatureCoversWholeDocument(names.Last()));
+            Assert.AreEqual(lastCoversAll, reader.AcroFields.SignatureCoversWholeDocument(names.Last()));
             return reader;
         }
 

@@ -42,15 +42,14 @@ namespace co.com.lorvoro.sign.pdf
 		{
 			
 			// Every file whose extension starts with "c" in the TSA directory is loaded as a
-			// certificate; Import throws for a file that is not a readable certificate.
+			// certificate; the constructor throws for a file that is not a readable certificate.
 			string[] certs =  Directory.GetFiles(tsaCertificates, "*.c*");
 			
 			List<Org.BouncyCastle.X509.X509Certificate> nuevodosC = new List<Org.BouncyCastle.X509.X509Certificate>();
 			X509Certificate cer;
 			foreach (string source in certs)
 			{
-				cer = new X509Certificate();
-				cer.Import(source);
+				cer = new X509Certificate(source);
 				// AddVerification takes BouncyCastle certificates, so each .NET certificate is
 				// converted first.
 				nuevodosC.Add(Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(cer));
@@ -201,8 +200,7 @@ namespace co.com.lorvoro.sign.pdf
 			X509Certificate cer;
 			foreach (string source in certs)
 			{
-				cer = new X509Certificate();
-				cer.Import(source);
+				cer = new X509Certificate(source);
 				//Creo el certificado BouncyCastle
 				nuevodosC.Add(Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(cer));
 			}

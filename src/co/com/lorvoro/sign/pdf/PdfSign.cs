@@ -198,7 +198,7 @@ namespace co.com.lorvoro.sign.pdf
                 stp = PdfStamper.CreateSignature(reader, fout, '\0', null, !pdfParameters.Encryption);
                 AcroFields af = stp.AcroFields;
                 PdfSignatureAppearance sap = stp.SignatureAppearance;
-                responses.Add(LtvVerify.ltv(pdfParameters.Id, pdfParameters.bytesToSign, pdfParameters.getLtvTsaCertificates(), pdfParameters.getLtvTsaProperties(), pdfParameters.getRevocationVerify(), ref responseOcspCache, null, true));
+                responses.Add(LtvVerify.ltv(pdfParameters.Id, pdfParameters.bytesToSign, pdfParameters.getLtvTsaCertificates(), pdfParameters.getLtvTsaProperties(), pdfParameters.getLtvRevocationVerify(), ref responseOcspCache, null, true));
             }
             return responses;
         }
@@ -443,11 +443,11 @@ namespace co.com.lorvoro.sign.pdf
                     {
                         if (pdfParameters.Encryption)
                         {
-                            responses.Add(LtvVerify.ltv(pdfParameters.Id, result, pdfParameters.getLtvTsaCertificates(), pdfParameters.getLtvTsaProperties(), pdfParameters.getRevocationVerify(), ref responseOcspCache, pdfParameters.UserPassword));
+                            responses.Add(LtvVerify.ltv(pdfParameters.Id, result, pdfParameters.getLtvTsaCertificates(), pdfParameters.getLtvTsaProperties(), pdfParameters.getLtvRevocationVerify(), ref responseOcspCache, pdfParameters.UserPassword));
                         }
                         else
                         {
-                            responses.Add(LtvVerify.ltv(pdfParameters.Id, result, pdfParameters.getLtvTsaCertificates(), pdfParameters.getLtvTsaProperties(), pdfParameters.getRevocationVerify(), ref responseOcspCache, null));
+                            responses.Add(LtvVerify.ltv(pdfParameters.Id, result, pdfParameters.getLtvTsaCertificates(), pdfParameters.getLtvTsaProperties(), pdfParameters.getLtvRevocationVerify(), ref responseOcspCache, null));
                         }
                     }
                     else
