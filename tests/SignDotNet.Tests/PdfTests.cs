@@ -121,7 +121,7 @@ namespace SignDotNet.Tests
         public void VisibleSignatureFromOneImage()
         {
             PdfParameters parameters = Params(MakePdf(2));
-            parameters.setImageSettings("Firma1", Png, new Rectangle(50, 50, 250, 120), 2, false, "Signed by the test", null, PdfSignatureAppearance.RenderingMode.GRAPHIC_AND_DESCRIPTION);
+            parameters.setImageSettings("Firma1", Png, new Rectangle(50, 50, 250, 120), 2, false, null, new System.Security.Cryptography.X509Certificates.X509Certificate(Env.Pki.Signer.CerPath), PdfSignatureAppearance.RenderingMode.NAME_AND_DESCRIPTION);
             L.PdfReader reader = Verified(SignOne(parameters).getResultado(), 1);
             Assert.AreEqual("Firma1", reader.AcroFields.GetSignatureNames()[0]);
             Assert.AreEqual(1, Widgets(reader, 2));
