@@ -24,7 +24,7 @@ namespace SignDotNet.Tests
 
         public static CertificateConfiguration Certificate(String p12Path)
         {
-            return new CertificateFromBytes(File.ReadAllBytes(p12Path), TestPki.Password);
+            return new CertificateFromBytes(File.ReadAllBytes(p12Path), Pki.Password);
         }
 
         public static RevocationVerify Crl()
