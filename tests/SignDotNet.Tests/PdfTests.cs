@@ -186,7 +186,7 @@ namespace SignDotNet.Tests
         {
             PdfSign signer = (PdfSign)Env.Signer(SignFactory.PDF, Params(MakePdf(2)));
             Pkcs12Store store = new Pkcs12StoreBuilder().Build();
-            store.Load(File.OpenRead(Env.Pki.SignerP12), StubServers.TestPki.Password.ToCharArray());
+            store.Load(File.OpenRead(Env.Pki.SignerP12), Env.Pki.Password.ToCharArray());
             String alias = store.Aliases.Cast<String>().First(store.IsKeyEntry);
             CmsSignedDataGenerator generator = new CmsSignedDataGenerator();
             generator.AddSigner(store.GetKey(alias).Key, store.GetCertificate(alias).Certificate, CmsSignedGenerator.DigestSha1);
