@@ -5,9 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Security.Cryptography;
+using co.com.lorvoro.verify.signatures;
 using iTextSharpCert.text.pdf;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Ocsp;
@@ -15,7 +15,6 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Ocsp;
 using Org.BouncyCastle.X509;
-using Org.BouncyCastle.X509.Extension;
 using L = iTextSharp.text.pdf;
 
 namespace iTextSharpCert.text.pdf.security
@@ -36,7 +35,7 @@ namespace iTextSharpCert.text.pdf.security
         /// <summary>The encoded OCSPResponse of the responder named in the certificate, or null when there is none or the status is not good.</summary>
         internal byte[] GetEncoded(X509Certificate cert, X509Certificate issuer)
         {
-            String url = OcspUrl(cert);
+            String url = CertificateCheck.OcspUrl(cert);
             if (url == null)
             {
                 return null;
@@ -49,22 +48,7 @@ namespace iTextSharpCert.text.pdf.security
             {
                 { OcspObjectIdentifiers.PkixOcspNonce, new X509Extension(false, new DerOctetString(new DerOctetString(nonce))) }
             }));
-            byte[] request = generator.Generate().GetEncoded();
-            HttpWebRequest http = (HttpWebRequest)WebRequest.Create(url);
-            http.Method = "POST";
-            http.ContentType = "application/ocsp-request";
-            http.ContentLength = request.Length;
-            using (Stream body = http.GetRequestStream())
-            {
-                body.Write(request, 0, request.Length);
-            }
-            MemoryStream answer = new MemoryStream();
-            using (WebResponse response = http.GetResponse())
-            using (Stream stream = response.GetResponseStream())
-            {
-                stream.CopyTo(answer);
-            }
-            OcspResp ocsp = new OcspResp(answer.ToArray());
+            OcspResp ocsp = new OcspResp(CertificateCheck.Post(url, generator.Generate().GetEncoded()));
             if (ocsp.Status != OcspRespStatus.Successful)
             {
                 return null;
@@ -78,20 +62,6 @@ namespace iTextSharpCert.text.pdf.security
                 }
             }
             return null;
-        }
-
-        private static String OcspUrl(X509Certificate cert)
-        {
-            Asn1OctetString value = cert.GetExtensionValue(X509Extensions.AuthorityInfoAccess);
-            if (value == null)
-            {
-                return null;
-            }
-            AuthorityInformationAccess aia = AuthorityInformationAccess.GetInstance(X509ExtensionUtilities.FromExtensionValue(value));
-            return aia.GetAccessDescriptions()
-                .Where(d => d.AccessMethod.Equals(AccessDescription.IdADOcsp) && d.AccessLocation.TagNo == GeneralName.UniformResourceIdentifier)
-                .Select(d => DerIA5String.GetInstance(d.AccessLocation.Name).GetString())
-                .FirstOrDefault();
         }
     }
 

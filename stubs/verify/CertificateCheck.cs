@@ -199,7 +199,8 @@ namespace co.com.lorvoro.verify.signatures
             }
         }
 
-        private static String OcspUrl(X509Certificate cert)
+        /// <summary>The OCSP responder named in the certificate's AuthorityInformationAccess, or null.</summary>
+        internal static String OcspUrl(X509Certificate cert)
         {
             Asn1OctetString value = cert.GetExtensionValue(X509Extensions.AuthorityInfoAccess);
             if (value == null)
@@ -232,7 +233,8 @@ namespace co.com.lorvoro.verify.signatures
                 new DerOctetString(nameHash), new DerOctetString(keyId), new DerInteger(cert.SerialNumber)));
         }
 
-        private static byte[] Post(String url, byte[] body)
+        /// <summary>Posts an encoded OCSP request and returns the responder's encoded answer.</summary>
+        internal static byte[] Post(String url, byte[] body)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
