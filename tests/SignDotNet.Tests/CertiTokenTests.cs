@@ -32,7 +32,7 @@ namespace SignDotNet.Tests
 
         private static PdfParameters Pdf(String password)
         {
-            return new PdfParameters(PdfFiles.NewPdf(1), Env.Crl(), User(password), Services());
+            return new PdfParameters(PdfTests.MakePdf(1), Env.Crl(), User(password), Services());
         }
 
         [Test]
@@ -44,7 +44,7 @@ namespace SignDotNet.Tests
             foreach (ProcessResponseSign response in responses)
             {
                 Assert.IsTrue(response.isExito(), Env.Messages(response));
-                Assert.AreEqual(1, PdfFiles.VerifiedSignatures(response.getResultado()));
+                PdfTests.Verified(response.getResultado(), 1);
             }
         }
 
