@@ -1,4 +1,4 @@
-// Stand-in: test CertiToken services (remote hash signing and certificate list) for the services
+// Stand-in: test CertiToken services (remote hash and XML signing, certificate list) for the services
 // the library talks to, which are not available here. Users and certificates come from TestPki.
 using System;
 using System.Collections;
@@ -9,7 +9,12 @@ using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
+using System.IO;
 using System.Net;
+using System.Security.Cryptography.Xml;
+using System.Xml;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Security;
 using BcAttribute = Org.BouncyCastle.Asn1.Cms.Attribute;
 using CmsAttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 using CmsAttributes = Org.BouncyCastle.Asn1.Cms.CmsAttributes;
@@ -95,11 +100,15 @@ namespace StubServers
                 return;
             }
             string type = null;
+            var refUris = new List<string>();
             var meta = req.GetValue("metadata", StringComparison.OrdinalIgnoreCase) as JArray;
             if (meta != null)
                 foreach (JToken m in meta)
+                    {
                     if (string.Equals(Str(m, "key"), "typeHash", StringComparison.OrdinalIgnoreCase)) type = Str(m, "value");
-            if (type != "pdf" && type != "pkcs7")
+                    if (string.Equals(Str(m, "key"), "RefURI", StringComparison.OrdinalIgnoreCase)) refUris.Add(Str(m, "value") ?? "");
+                }
+            if (type != "pdf" && type != "pkcs7" && type != "xml")
             {
                 Json(ctx, 200, Reply(400, "Tipo de hash no soportado", "typeHash: " + (type ?? "(ninguno)")));
                 return;
@@ -112,7 +121,35 @@ namespace StubServers
                 Json(ctx, 200, Reply(400, "Hash no valido", "hash"));
                 return;
             }
-            Json(ctx, 200, Reply(200, "OK", Convert.ToBase64String(SignHash(c, hash))));
+            byte[] signed;
+            try { signed = type == "xml" ? SignXml(c, hash, refUris) : SignHash(c, hash); }
+            catch (XmlException e)
+            {
+                Json(ctx, 200, Reply(400, "XML no valido", e.Message));
+                return;
+            }
+            Json(ctx, 200, Reply(200, "OK", Convert.ToBase64String(signed)));
+        }
+
+        /// <summary>Enveloped XML-DSig with the user's key: one reference per RefURI ("" is the whole document), certificate in KeyInfo.</summary>
+        static byte[] SignXml(IssuedCert c, byte[] xml, List<string> refUris)
+        {
+            var doc = new XmlDocument();
+            doc.Load(new MemoryStream(xml));
+            RSA key = RSA.Create();
+            key.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)c.Key));
+            var signedXml = new SignedXml(doc) { SigningKey = key };
+            foreach (string uri in refUris)
+            {
+                var reference = new Reference(uri == "" ? "" : "#" + uri);
+                reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+                signedXml.AddReference(reference);
+            }
+            signedXml.KeyInfo = new KeyInfo();
+            signedXml.KeyInfo.AddClause(new KeyInfoX509Data(DotNetUtilities.ToX509Certificate(c.Cert)));
+            signedXml.ComputeSignature();
+            doc.DocumentElement.AppendChild(doc.ImportNode(signedXml.GetXml(), true));
+            return Encoding.UTF8.GetBytes(doc.OuterXml);
         }
 
         /// <summary>Detached CMS (SHA1withRSA) whose messageDigest attribute is the given hash; chain included.</summary>

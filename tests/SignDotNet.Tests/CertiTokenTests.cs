@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Text;
 using co.com.lorvoro.certitoken;
 using co.com.lorvoro.commons;
@@ -10,8 +13,10 @@ using co.com.lorvoro.sign.certificate;
 using co.com.lorvoro.sign.exception;
 using co.com.lorvoro.sign.pdf;
 using co.com.lorvoro.sign.pkcs7;
+using co.com.lorvoro.sign.xml;
 using NUnit.Framework;
 using Org.BouncyCastle.Cms;
+using System.Xml;
 
 namespace SignDotNet.Tests
 {
@@ -78,6 +83,29 @@ namespace SignDotNet.Tests
                     Assert.IsTrue(signer.Verify(certificate));
                 }
             }
+        }
+
+        [Test]
+        public void XmlCertiTokenSignsEnvelopedAtTheServiceAndReportsItsRefusal()
+        {
+            byte[] xml = Encoding.UTF8.GetBytes("<factura><item Id=\"detalle\">Servicio</item><total>100</total></factura>");
+            XmlParameters right = new XmlParameters(xml, Env.Crl(), User(Env.Servers.CertiTokenPassword), new[] { "detalle" });
+            XmlParameters wrong = new XmlParameters(xml, Env.Crl(), User("equivocada"), new[] { "" });
+            right.setCertiTokenConf(Services());
+            wrong.setCertiTokenConf(Services());
+
+            List<ProcessResponseSign> responses = Env.Signer(SignFactory.XMLCertiToken, right, wrong).signData();
+
+            Assert.IsTrue(responses[0].isExito(), Env.Messages(responses[0]));
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(Encoding.UTF8.GetString(responses[0].getResultado()));
+            SignedXml signedXml = new SignedXml(document);
+            signedXml.LoadXml((XmlElement)document.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+            Assert.IsTrue(signedXml.CheckSignature());
+            X509Certificate certificate = (X509Certificate)signedXml.KeyInfo.OfType<KeyInfoX509Data>().Single().Certificates[0];
+            Assert.AreEqual(Env.Servers.SignerSerial, certificate.GetSerialNumberString().TrimStart('0'));
+            Assert.IsFalse(responses[1].isExito());
+            StringAssert.Contains("Las credenciales de autenticación no son correctas", Env.Messages(responses[1]));
         }
 
         [Test]
