@@ -35,7 +35,8 @@ namespace SignExample
             String type;
             SignatureParameters parameters;
             String output;
-            String name = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(args[2])), Path.GetFileNameWithoutExtension(args[2]));
+            String path = Path.GetFullPath(args[2]);
+            String name = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
             if (Encoding.ASCII.GetString(document, 0, Math.Min(5, document.Length)) == "%PDF-")
             {
                 type = SignFactory.PDF;
@@ -52,7 +53,7 @@ namespace SignExample
             {
                 type = SignFactory.PKCS7;
                 parameters = new PKCS7Parameters(document, revocation, certificate, null, true);
-                output = Path.GetFullPath(args[2]) + ".p7m";
+                output = path + ".p7m";
             }
 
             ProcessResponseSign response = SignFactory.getSigner(type, new List<SignatureParameters> { parameters }).signData()[0];

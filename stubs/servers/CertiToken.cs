@@ -104,7 +104,7 @@ namespace StubServers
             var meta = req.GetValue("metadata", StringComparison.OrdinalIgnoreCase) as JArray;
             if (meta != null)
                 foreach (JToken m in meta)
-                    {
+                {
                     if (string.Equals(Str(m, "key"), "typeHash", StringComparison.OrdinalIgnoreCase)) type = Str(m, "value");
                     if (string.Equals(Str(m, "key"), "RefURI", StringComparison.OrdinalIgnoreCase)) refUris.Add(Str(m, "value") ?? "");
                 }

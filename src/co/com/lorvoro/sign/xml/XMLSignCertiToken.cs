@@ -17,7 +17,6 @@ namespace co.com.lorvoro.sign.xml
     public class XMLSignCertiToken : Sign
     {
         private int threadsCompletes = 0;
-        private Thread[] threads;
 
         public XMLSignCertiToken(List<SignatureParameters> listSignParameters) : base(listSignParameters) { }
 
@@ -27,15 +26,10 @@ namespace co.com.lorvoro.sign.xml
         /// </summary>
         public override List<ProcessResponseSign> signData()
         {
-            int i = 0;
             threadsCompletes = 0;
-            threads = new Thread[signatureParameters.Count];
             foreach (XmlParameters xmlParameters in signatureParameters)
             {
-                threads[i] = new Thread(() => ProcessSign(xmlParameters));
-                threads[i].IsBackground = true;
-                threads[i].Start();
-                i++;
+                new Thread(() => ProcessSign(xmlParameters)) { IsBackground = true }.Start();
             }
             while (Volatile.Read(ref threadsCompletes) < signatureParameters.Count) { }
 
