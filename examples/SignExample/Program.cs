@@ -28,6 +28,19 @@ namespace SignExample
                 Console.Error.WriteLine("uso: SignExample.exe P12 CLAVE DOCUMENTO CARPETA_CRL");
                 return 2;
             }
+            try
+            {
+                return Sign(args);
+            }
+            catch (Exception exception)
+            {
+                Console.Error.WriteLine(exception.Message);
+                return 1;
+            }
+        }
+
+        private static int Sign(String[] args)
+        {
             CertificateConfiguration certificate = new CertificateFromBytes(File.ReadAllBytes(args[0]), args[1]);
             byte[] document = File.ReadAllBytes(args[2]);
             RevocationVerify revocation = new RevocationVerify("CRL_ONLY", DateTime.Now, args[3]);

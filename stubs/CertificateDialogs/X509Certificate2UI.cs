@@ -21,7 +21,7 @@ namespace co.com.lorvoro.keystore
             list.MultiSelect = selectionFlag == X509SelectionFlag.MultiSelection;
             foreach (X509Certificate2 certificate in certificates)
             {
-                list.Items.Add(new ListViewItem(new[] { certificate.Subject, certificate.Issuer, certificate.NotBefore.ToString(), certificate.NotAfter.ToString() }) { Tag = certificate });
+                list.Items.Add(new ListViewItem(new[] { certificate.GetNameInfo(X509NameType.SimpleName, false), certificate.GetNameInfo(X509NameType.SimpleName, true), certificate.NotBefore.ToString(), certificate.NotAfter.ToString() }) { Tag = certificate });
             }
             using (Form form = NewDialog(title, message, list, true))
             {

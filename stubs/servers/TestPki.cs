@@ -133,7 +133,7 @@ namespace StubServers
             ic.CerPath = Path.Combine(Folder, file + ".cer");
             ic.P12Path = Path.Combine(Folder, file + ".p12");
             File.WriteAllBytes(ic.CerPath, cert.GetEncoded());
-            Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+            Pkcs12Store store = new Pkcs12StoreBuilder().SetUseDerEncoding(true).Build();
             store.SetKeyEntry(file, new AsymmetricKeyEntry(kp.Private),
                 new[] { new X509CertificateEntry(cert), new X509CertificateEntry(CaCert) });
             using (var fs = File.Create(ic.P12Path)) store.Save(fs, Password.ToCharArray(), Rnd);

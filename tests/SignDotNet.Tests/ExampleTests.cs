@@ -6,12 +6,12 @@ using NUnit.Framework;
 namespace SignDotNet.Tests
 {
     /// <summary>
-    /// The example program signs each kind of document the way its kind asks, and refuses a revoked signer.
+    /// The example program signs each kind of document the way its kind asks, and refuses a revoked signer and a wrong password.
     /// </summary>
     public class ExampleTests
     {
         [Test]
-        public void ExampleSignsPdfXmlAndOtherFilesAndRefusesARevokedSigner()
+        public void ExampleSignsPdfXmlAndOtherFilesAndRefusesARevokedSignerOrAWrongPassword()
         {
             String folder = Path.Combine(Path.GetTempPath(), "example-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -29,6 +29,7 @@ namespace SignDotNet.Tests
             File.Delete(Path.Combine(folder, "c.txt.p7m"));
             Assert.AreEqual(1, Run(Env.Pki.Revoked.P12Path, Path.Combine(folder, "c.txt")));
             Assert.IsFalse(File.Exists(Path.Combine(folder, "c.txt.p7m")));
+            Assert.AreEqual(1, SignExample.Program.Main(new[] { Env.Pki.SignerP12, "clave-mala", Path.Combine(folder, "c.txt"), Env.Pki.CrlFolder }));
             Directory.Delete(folder, true);
         }
 

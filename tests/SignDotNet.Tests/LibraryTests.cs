@@ -59,7 +59,7 @@ namespace SignDotNet.Tests
             XmlDetachedParameters parameters = new XmlDetachedParameters(null, Env.Certificate(Env.Pki.SignerP12), new Uri(file).AbsoluteUri);
             if (Type.GetType("Mono.Runtime") != null)
             {
-                // Mono's SignedXml resolves no reference outside the document, so the signer reports it.
+                // Mono's Reference refuses any URI that is neither empty nor "#...", so the signer reports it.
                 parameters.setVerifyDocument(false);
                 ProcessResponseSign refused = Env.Signer(SignFactory.XMLDetached, parameters).signData()[0];
                 Assert.AreEqual("S0207", refused.getMessageResponse().First.Value.getCodigo());

@@ -131,13 +131,16 @@ namespace SignDotNet.Tests
         public void VisibleSignatureFromImageSettingsOverSeveralPages()
         {
             PdfParameters parameters = Params(MakePdf(3));
-            ImageSettings image = new ImageSettings("Firma1", Png, new Rectangle(50, 50, 250, 120), 1, false, null, null, PdfSignatureAppearance.RenderingMode.GRAPHIC);
+            ImageSettings image = new ImageSettings("Firma1", Png, new Rectangle(50, 50, 250, 120), 1, false, "First mark", null, PdfSignatureAppearance.RenderingMode.GRAPHIC);
             ImageSettings text = new ImageSettings("Firma2", null, new Rectangle(300, 50, 500, 120), 1, false, "Second mark", null, PdfSignatureAppearance.RenderingMode.DESCRIPTION);
             text.SignPages = new[] { 2, 3 };
             parameters.setImageSettings(new LinkedList<ImageSettings>(new[] { image, text }));
             L.PdfReader reader = Verified(SignOne(parameters).getResultado(), 1);
             Assert.AreEqual(1, Widgets(reader, 1));
             StringAssert.Contains("(Second mark)", Encoding.GetEncoding("ISO-8859-1").GetString(reader.GetPageContent(3)));
+            // GRAPHIC draws the image with no text, in the signature's widget too.
+            String streams = String.Concat(Enumerable.Range(1, reader.XrefSize - 1).Select(reader.GetPdfObject).OfType<L.PrStream>().Select(stream => Encoding.GetEncoding("ISO-8859-1").GetString(L.PdfReader.GetStreamBytes(stream))));
+            StringAssert.DoesNotContain("First mark", streams);
         }
         [Test]
         public void EncryptsTheOutput()
