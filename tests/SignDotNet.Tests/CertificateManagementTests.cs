@@ -47,7 +47,7 @@ namespace SignDotNet.Tests
         [TearDown]
         public void RemoveWhatWasAdded()
         {
-            foreach (String entry in Directory.EnumerateFileSystemEntries(MonoFolder, "*", SearchOption.AllDirectories).Where(entry => !monoEntries.Contains(entry)).OrderByDescending(entry => entry.Length))
+            foreach (String entry in Directory.EnumerateFileSystemEntries(MonoFolder, "*", SearchOption.AllDirectories).Where(entry => !monoEntries.Contains(entry)))
             {
                 if (Directory.Exists(entry))
                 {

@@ -29,13 +29,13 @@ namespace SignDotNet.Tests
             File.Delete(Path.Combine(folder, "c.txt.p7m"));
             Assert.AreEqual(1, Run(Env.Pki.Revoked.P12Path, Path.Combine(folder, "c.txt")));
             Assert.IsFalse(File.Exists(Path.Combine(folder, "c.txt.p7m")));
-            Assert.AreEqual(1, SignExample.Program.Main(new[] { Env.Pki.SignerP12, "clave-mala", Path.Combine(folder, "c.txt"), Env.Pki.CrlFolder }));
+            Assert.AreEqual(1, Run(Env.Pki.SignerP12, Path.Combine(folder, "c.txt"), "clave-mala"));
             Directory.Delete(folder, true);
         }
 
-        private static int Run(String p12, String document)
+        private static int Run(String p12, String document, String password = null)
         {
-            return SignExample.Program.Main(new[] { p12, Env.Pki.Password, document, Env.Pki.CrlFolder });
+            return SignExample.Program.Main(new[] { p12, password ?? Env.Pki.Password, document, Env.Pki.CrlFolder });
         }
     }
 }
