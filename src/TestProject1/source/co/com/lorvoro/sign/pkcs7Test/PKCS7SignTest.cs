@@ -236,14 +236,16 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
         private static void Main2(string[] args)
         {
             setup();
+            FileStream file = null;
+            FileStream fileOutput = null;
             try 
             {
                 string pathUsed = @"C:\Users\usuario.demo\Desktop\prueba\prueba0.pdf";
 
-                FileStream file = new System.IO.FileStream(pathUsed, System.IO.FileMode.Open);
+                file = new System.IO.FileStream(pathUsed, System.IO.FileMode.Open);
                 BufferedStream fileBufferedStream = new BufferedStream(file);
 
-                Pkcs12Store pk12 = new Pkcs12Store(new System.IO.FileStream(pkcs12Path, System.IO.FileMode.Open), pkcs12PasswordString.ToCharArray());
+                Pkcs12Store pk12 = new Pkcs12Store(new MemoryStream(File.ReadAllBytes(pkcs12Path)), pkcs12PasswordString.ToCharArray());
                 // alias is always null here, so the first alias in the store is always the one
                 // used.
                 String alias = null; // search for key
@@ -279,7 +281,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
 
                 CmsProcessable data = new CmsProcessableInputStream(fileBufferedStream);
 
-                FileStream fileOutput = new System.IO.FileStream(pathUsed + ".p7m", System.IO.FileMode.Create);
+                fileOutput = new System.IO.FileStream(pathUsed + ".p7m", System.IO.FileMode.Create);
 
                 // The false argument means the content is not encapsulated, so the output is
                 // detached even though nothing is written until the pipe below.
@@ -292,6 +294,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
                 // Closing the generator stream is what writes the signer info. If it is skipped,
                 // the output is an incomplete CMS structure.
                 bOut.Close();
+                fileOutput.Close();
 
                 file.Close();
 
@@ -309,6 +312,11 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
             {
                 Console.WriteLine("So, you wanna make an exception huh! : " + e.ToString());
                 Console.ReadKey();
+            }
+            finally
+            {
+                if (file != null) file.Close();
+                if (fileOutput != null) fileOutput.Close();
             }
         }
         /// <summary>
@@ -372,16 +380,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
-                // If the result fails, the assert restates the failure so the test fails with the
-                // library's first message and code. A revoked certificate is therefore reported as
-                // a failed test and not as a pass.
-                if (!response_list[0].isExito())
-                    Assert.IsTrue(response_list[0].isExito(), "Mensaje: " + response_list[0].getMessageResponse().First.Value.getMensaje() +
-                                                                " Código: " + response_list[0].getMessageResponse().First.Value.getCodigo());
-                else
-                {
-                    UtilsSign.saveSignedFile(signedFilePath + signedFileAttachedName, response_list[0].getResultado());
-                }
+                // A revoked certificate must be refused: a successful signature fails the test.
+                Assert.IsFalse(response_list[0].isExito(), "Se firmó con el certificado revocado");
 
 
             }
@@ -423,11 +423,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
-                if (!response_list[0].isExito())
-                    Assert.IsTrue(!response_list[0].isExito(), "Mensaje: " + response_list[0].getMessageResponse().First.Value.getMensaje() +
-                                                                " Código: " + response_list[0].getMessageResponse().First.Value.getCodigo());
-                else
-                    UtilsSign.saveSignedFile(signedFilePath + signedFileAttachedName, response_list[0].getResultado());
+                Assert.IsFalse(response_list[0].isExito(), "Se firmó con la clave invalida");
 
 
             }

@@ -178,12 +178,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                 List<ProcessResponseSign> response_list = signer.signData();
 
                 // A failure passes only with code "S0104". If signing succeeds instead, the test
-                // also passes and saves the file.
+                // fails.
                 if (!response_list[0].isExito())
                     Assert.IsTrue(response_list[0].getMessageResponse().First.Value.getCodigo().Equals("S0104"));
                 else
                 {
-                    UtilsSign.saveSignedFile(signedFilePath + signedFileDetachedXmlName, response_list[0].getResultado());
+                    Assert.Fail("Se firmó con una URI inexistente");
                 }
 
 
@@ -221,11 +221,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
-                if (!response_list[0].isExito())
-                    Assert.IsTrue(!response_list[0].isExito(), "Mensaje: " + response_list[0].getMessageResponse().First.Value.getMensaje() +
-                                                                " Código: " + response_list[0].getMessageResponse().First.Value.getCodigo());
-                else
-                    UtilsSign.saveSignedFile(signedFilePath + signedFileDetachedXmlName, response_list[0].getResultado());
+                Assert.IsFalse(response_list[0].isExito(), "Se firmó con la clave invalida");
 
 
             }

@@ -51,9 +51,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         private static bool atthached;
         private static bool dethached;
         /// <summary>
-        /// Shared static array that testXMLEnvelopedIdTagInvalido overwrites in place with
-        /// "#invalido"; setup never resets it, so tests run after that one sign with the invalid id
-        /// too.
+        /// Shared static array; testXMLEnvelopedIdTagInvalido signs with its own array, so this one
+        /// keeps "idTag" whatever order the tests run in.
         /// </summary>
         private static string[] elements = new string[]{"idTag"};
         private static String uriXml;
@@ -135,21 +134,19 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         {
             try
             {
-                // Changes the shared static array, not a copy; later tests in this fixture see
-                // "#invalido" as well.
-                elements[0]="#invalido";
+                // A local array, not the shared static one, so later tests still sign "idTag".
+                string[] elements = new string[]{"#invalido"};
                 CertificateConfiguration certicate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
                 SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
                 Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
                 List<ProcessResponseSign> responseSigner = signerProccess.signData();
-                // If signing unexpectedly succeeds this test still passes and overwrites the same
-                // output file the other tests use.
+                // If signing unexpectedly succeeds this test fails.
                 if (!responseSigner[0].isExito())
                     Assert.IsTrue(responseSigner[0].getMessageResponse().First.Value.getCodigo().Equals("S0105"));
                 else
-                    UtilsSign.saveSignedFile(signedFilePath + signedFileEnvelopedXmlName, responseSigner[0].getResultado());
+                    Assert.Fail("Se firmó con un id inexistente");
             }
             catch (Exception e)
             {
@@ -173,10 +170,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                 signParams.Add(signParameters);
                 Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
                 List<ProcessResponseSign> responseSigner = signerProccess.signData();
-                if (!responseSigner[0].isExito())
-                    Assert.IsTrue(!responseSigner[0].isExito(), "Mensaje: " + responseSigner[0].getMessageResponse().First.Value.getMensaje() + " Código: " + responseSigner[0].getMessageResponse().First.Value.getCodigo());
-                else
-                    UtilsSign.saveSignedFile(signedFilePath + signedFileEnvelopedXmlName, responseSigner[0].getResultado());
+                Assert.IsFalse(responseSigner[0].isExito(), "Se firmó con la clave invalida");
             } catch (Exception e) {
                 // Any other exception type, or a message without "contraseña", fails here with the
                 // given text.

@@ -49,8 +49,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         private static bool atthached;
         private static bool dethached;
         /// <summary>
-        /// Static and shared across tests; testXMLEnvelopingIdTagInvalido replaces its only entry
-        /// and setup does not restore it.
+        /// Static and shared across tests; testXMLEnvelopingIdTagInvalido signs with its own array
+        /// and leaves this one as it is.
         /// </summary>
         private static string[] elements = new string[] { "idTag" };
         private static String uriXml;
@@ -129,20 +129,19 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         {
             try
             {
-                // Mutates the shared array in place, so it stays "#invalido" for tests run
-                // afterwards.
-                elements[0] = "#invalido";
+                // A local array, not the shared static one, so later tests still sign "idTag".
+                string[] elements = new string[] { "#invalido" };
                 CertificateConfiguration certicate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
                 SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
                 Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
                 List<ProcessResponseSign> responseSigner = signerProccess.signData();
-                // A successful signature here also passes and overwrites the shared output file.
+                // A successful signature here fails the test.
                 if (!responseSigner[0].isExito())
                     Assert.IsTrue(responseSigner[0].getMessageResponse().First.Value.getCodigo().Equals("S0105"));
                 else
-                    UtilsSign.saveSignedFile(signedFilePath + signedFileEnvelopingXmlName, responseSigner[0].getResultado());
+                    Assert.Fail("Se firmó con un id inexistente");
             }
             catch (Exception e)
             {
@@ -166,10 +165,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                 signParams.Add(signParameters);
                 Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
                 List<ProcessResponseSign> responseSigner = signerProccess.signData();
-                if (!responseSigner[0].isExito())
-                    Assert.IsTrue(!responseSigner[0].isExito(), "Mensaje: " + responseSigner[0].getMessageResponse().First.Value.getMensaje() + " Código: " + responseSigner[0].getMessageResponse().First.Value.getCodigo());
-                else
-                    UtilsSign.saveSignedFile(signedFilePath + signedFileEnvelopingXmlName, responseSigner[0].getResultado());
+                Assert.IsFalse(responseSigner[0].isExito(), "Se firmó con la clave invalida");
             }
             catch (Exception e)
             {
