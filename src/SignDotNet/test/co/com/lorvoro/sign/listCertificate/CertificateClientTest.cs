@@ -14,8 +14,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.listCertificate
         static String password;
 
         /// <summary>
-        /// With SetUp on a static method and Test on a private one, NUnit may not run this test, so
-        /// it calls setup itself.
+        /// NUnit runs this before the test, which also calls setup itself.
         /// </summary>
         [SetUp]
         public static void setup()
@@ -25,7 +24,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.listCertificate
         }
 
         [Test]
-        private static void ListCertificate()
+        public static void ListCertificate()
         {
             setup();
 
@@ -56,6 +55,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.listCertificate
             catch (SignException se)
             {
                 Console.WriteLine(se.Message);
+                Assert.Fail(se.Message);
             }
 
             // Blocks waiting for console input, which stalls any unattended test run.

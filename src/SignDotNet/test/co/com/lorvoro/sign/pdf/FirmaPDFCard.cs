@@ -75,9 +75,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                             Console.WriteLine("Youpi pdf signed");
                             Thread.Sleep(2000);
 
-                            // The name has no zero padding. For example, 5 March at 09:07:03 gives
-                            // "2024-3-5-973.pdf", and different times can produce the same name.
-                            pdfResultName = DateTime.Now.Year + "-" + DateTime.Now.Month + "-" + DateTime.Now.Day + "-" + DateTime.Now.TimeOfDay.Hours + DateTime.Now.TimeOfDay.Minutes + DateTime.Now.TimeOfDay.Seconds + ".pdf";
+                            // The time is zero-padded, so 5 March at 09:07:03 gives "2024-3-5-090703.pdf"
+                            // and no two seconds share a name.
+                            pdfResultName = DateTime.Now.ToString("yyyy-M-d-HHmmss", System.Globalization.CultureInfo.InvariantCulture) + ".pdf";
                             File.WriteAllBytes(pdfResulLocation + "\\" + pdfResultName, response.getResultado());
                         }
                         else
@@ -91,8 +91,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Console.WriteLine(e.Message);
                 pdfResultName = null;
             }
         }

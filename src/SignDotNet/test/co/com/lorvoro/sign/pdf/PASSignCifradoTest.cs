@@ -177,11 +177,15 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                     }
                 }
             }
+            catch (AssertionException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
 
-                // Any exception passes, so an unexpected error such as a missing file is
-                // indistinguishable from the expected refusal.
+                // Any exception but a failed assertion passes, so an unexpected error such as a
+                // missing file is indistinguishable from the expected refusal.
                 Assert.True(true, e.Message);
             }
         }
@@ -235,6 +239,10 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                     }
                 }
             }
+            catch (AssertionException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
 
@@ -277,9 +285,8 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 {
                     if (sign.isExito())
                     {
-                        // This writes to the same output name as CofirmaRevocada, so if either
-                        // ever succeeds the two overwrite each other's file.
-                        File.WriteAllBytes(pdfSignedPath + "CifradoCofirmaRevocada.pdf", sign.getResultado());
+                        // The output is saved under this test's own name before the test fails.
+                        File.WriteAllBytes(pdfSignedPath + "CifradoCofirmaVencida.pdf", sign.getResultado());
                         Assert.Fail();
                     }
                     else
@@ -290,6 +297,10 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                         }
                     }
                 }
+            }
+            catch (AssertionException)
+            {
+                throw;
             }
             catch (Exception e)
             {

@@ -99,9 +99,8 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                         foreach (MessageResponse message in sign.getMessageResponse())
                         {
 
-                            // Failures are logged rather than asserted, so the test passes even if
-                            // every file fails to sign.
-                            Assert.IsTrue(true, message.getCodigo() + " " + message.getMensaje());
+                            // A file that fails to sign fails the test with its code and message.
+                            Assert.Fail(message.getCodigo() + " " + message.getMensaje());
                             Console.WriteLine("codigo:" + message.getCodigo() + " mensaje: " + message.getMensaje());
                         }
                     }
@@ -114,6 +113,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                Assert.Fail(e.Message);
             }
         }
     }

@@ -199,6 +199,10 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                     }
                 }
             }
+            catch (AssertionException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Assert.True(true, ex.Message);
@@ -246,6 +250,10 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                     }
                 }
             }
+            catch (AssertionException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 // An exception from loading, revocation checking, timestamping or signing is
@@ -280,9 +288,8 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 {
                     if (processResponseSign.isExito())
                     {
-                        // This output file name is the same as the one the revoked test writes, so
-                        // a run that succeeds in both tests leaves only the last file written.
-                        System.IO.File.WriteAllBytes(pdfSignedPath + "CifradoCofirmaRevocada.pdf", processResponseSign.getResultado());
+                        // The output is saved under this test's own name before the test fails.
+                        System.IO.File.WriteAllBytes(pdfSignedPath + "CifradoCofirmaVencida.pdf", processResponseSign.getResultado());
                         Assert.Fail();
                     }
                     else
@@ -293,6 +300,10 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                         }
                     }
                 }
+            }
+            catch (AssertionException)
+            {
+                throw;
             }
             catch (Exception ex)
             {

@@ -263,6 +263,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
         [TestMethod]
         public void FirmaNormalPdfCifrado()
         {
+            setup();
             p12Certificate = pathResources + "/Certificados/pruebas.p12";
             certificatePassword = "Password1";
             pdf2SignPath = pathResources + "/dataIn/ArchivoPdfEncriptado.pdf";
@@ -311,6 +312,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
         [TestMethod]
         public void CoFirmaNormal()
         {
+            setup();
             p12Certificate = pathResources + "/Certificados/pruebas.p12";
             certificatePassword = "Password1";
             pdf2SignPath = pathResources + "/dataIn/pdfFirmaValida.pdf";
@@ -360,6 +362,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
         [TestMethod]
         public void CofirmaRevocada()
         {
+            setup();
             p12Certificate = pathResources + "/Certificados/pruebas.p12";
             certificatePassword = "Password1";
             pdf2SignPath = pathResources + "/dataIn/Documento_ValidoSinEstampa.pdf";
@@ -410,6 +413,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
         [TestMethod]
         public void CofirmaVencida()
         {
+            setup();
             p12Certificate = pathResources + "/Certificados/pruebas.p12";
             certificatePassword = "Password1";
             // This uses the same input as CofirmaRevocada, so the rejection reason depends on the
@@ -436,9 +440,8 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 {
                     if (processResponse.isExito())
                     {
-                        // The output reuses the CofirmaRevocada file name, so either scenario can
-                        // overwrite the other's saved result.
-                        File.WriteAllBytes((pdfSignedPath) + "CofirmaRevocada.pdf", processResponse.getResultado());
+                        // The output is saved under this scenario's own name before the test fails.
+                        File.WriteAllBytes((pdfSignedPath) + "CofirmaVencida.pdf", processResponse.getResultado());
                         Assert.Fail();
                     }
                     else

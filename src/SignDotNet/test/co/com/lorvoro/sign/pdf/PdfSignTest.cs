@@ -152,7 +152,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
         /// Builds two signature requests over the same input bytes and signs them as one batch.
         /// </summary>
         [Test]
-        static void Main1()
+        public static void Main1()
         {
             setup();
 
@@ -222,6 +222,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                             break;
                         }
                     }
+                    reader.Close();
 
                     // The coordinates found for the first document stay in the static fields, so
                     // the second pass reuses them if its own search finds nothing.
@@ -245,9 +246,8 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                     {
                         foreach(MessageResponse responseMessages in response.getMessageResponse())
                         {
-                            // Assert.True(true) never fails, so a failed signature only shows up
-                            // on the console.
-                            Assert.True(true, responseMessages.getCodigo() + " " + responseMessages.getMensaje());
+                            // A failed signature fails the test with its code and message.
+                            Assert.Fail(responseMessages.getCodigo() + " " + responseMessages.getMensaje());
                             Console.WriteLine("codigo:" + responseMessages.getCodigo() + " mensaje: " + responseMessages.getMensaje());
                         }
                     }
@@ -261,6 +261,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
             {
                 Console.WriteLine(e.Message);
                 Console.Read();
+                Assert.Fail(e.Message);
             }
 
         }
