@@ -61,11 +61,11 @@ namespace co.com.lorvoro.sign.pdf
 
 
         /// <summary>
-        /// Private, so NUnit does not run it. It timestamps the document through stampData with LTV
+        /// It timestamps the document through stampData with LTV
         /// data, and no signature is applied.
         /// </summary>
         [Test]
-        private static void Main2()
+        public static void Main2()
         {
             setup();
             pdf2SignPath = pathResources + "/dataIn/Documento_SinFirmar.pdf";

@@ -66,10 +66,10 @@ namespace co.com.lorvoro.sign.pdf
             tsaURL = "http://203.0.113.10:9233";
         }
         /// <summary>
-        /// The method is private, so NUnit reports it as not runnable instead of executing it.
+        /// Signs a document through CertiToken.
         /// </summary>
         [Test]
-        private static void Main2()
+        public static void Main2()
         {
             setup();
             pdf2SignPath = pathResources + "/dataIn/Documento_SinFirmar.pdf";
@@ -129,7 +129,7 @@ namespace co.com.lorvoro.sign.pdf
         }
 
         [Test]
-        private static void MainEstampa()
+        public static void MainEstampa()
         {
             setup();
             pdf2SignPath = pathResources + "/dataIn/Documento_SinFirmar.pdf";
@@ -181,7 +181,7 @@ namespace co.com.lorvoro.sign.pdf
         }
 
         [Test]
-        private static void MainLTV()
+        public static void MainLTV()
         {
             setup();
             pdf2SignPath = pathResources + "/dataIn/Documento_SinFirmar.pdf";

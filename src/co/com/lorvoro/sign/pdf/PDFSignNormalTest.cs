@@ -155,7 +155,7 @@ namespace co.com.lorvoro.sign.pdf
         /// Signature with time stamp and LTV
         /// </summary>
         [Test]
-        private static void Main2()
+        public static void Main2()
         {
             setup();
 
@@ -220,7 +220,7 @@ namespace co.com.lorvoro.sign.pdf
         /// Signature with time stamp, LTV and biometric data
         /// </summary>
         [Test]
-        private static void Mains()
+        public static void Mains()
         {
             setup();
 
@@ -247,9 +247,8 @@ namespace co.com.lorvoro.sign.pdf
                 // The biometric data is encrypted with the signer's own certificate, so only the
                 // holder of that key can read it back.
                 byte[] encryptedBytes = crypt.crypData(Encoding.Default.GetBytes(biometricData), keyConfiguration.CertificateX509.GetRawCertData());
-                // ASCII decoding changes bytes above 127 to '?', so this string cannot be turned
-                // back into the exact encrypted bytes.
-                string encryptedBiometricData = Encoding.ASCII.GetString(encryptedBytes);
+                // Base64 keeps every encrypted byte, so the data can be decrypted again.
+                string encryptedBiometricData = Convert.ToBase64String(encryptedBytes);
 
                 ListArguments arguments = new ListArguments();
                 arguments.add(new Argument("Nombres", "Pedro"));
@@ -553,7 +552,7 @@ namespace co.com.lorvoro.sign.pdf
                     {
                         // This writes to the same file name as the revoked case, so a wrong
                         // success in either test overwrites the other's output.
-                        File.WriteAllBytes(pdfSignedPath + "EstampaCofirmaRevocada.pdf", response.getResultado());
+                        File.WriteAllBytes(pdfSignedPath + "EstampaCofirmaVencida.pdf", response.getResultado());
                         Assert.Fail();
                     }
                     else
