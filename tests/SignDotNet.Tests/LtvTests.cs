@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using co.com.lorvoro.commons;
@@ -28,10 +29,10 @@ namespace SignDotNet.Tests
 
         /// <summary>Checks both signatures, then the DSS: signer's and authority's certificates, revocation data, and VRI entries
         /// for the signature (and for the document timestamp when it came first, the DSS then being the last update).</summary>
-        private static void CheckLtv(ProcessResponseSign response, bool ocsp, bool timestampFirst)
+        private static void CheckLtv(ProcessResponseSign response, bool ocsp, bool timestampFirst, String password = null)
         {
             Assert.IsTrue(response.isExito(), Env.Messages(response));
-            L.PdfReader reader = PdfTests.Verified(response.getResultado(), 2, null, !timestampFirst);
+            L.PdfReader reader = PdfTests.Verified(response.getResultado(), 2, password, !timestampFirst);
             L.PdfDictionary dss = reader.Catalog.GetAsDict(new L.PdfName("DSS"));
             List<byte[]> certs = Streams(dss, "Certs");
             Assert.IsTrue(certs.Any(c => c.SequenceEqual(Env.Pki.Signer.Cert.GetEncoded())));
@@ -76,6 +77,39 @@ namespace SignDotNet.Tests
             ProcessResponseSign response = LtvVerify.ltv("1", PdfTests.MakePdf(1), Env.Pki.TsaCertsFolder, PdfTests.Tsa(), Env.Crl(), ref cache, null);
             Assert.IsFalse(response.isExito());
             Assert.AreEqual("S0717", response.getMessageResponse().First.Value.getCodigo());
+        }
+
+        [Test]
+        public void AnEarlierSignatureWithoutRevocationDataReportsS0717InBothOrders()
+        {
+            PdfParameters revoked = PdfTests.Params(PdfTests.MakePdf(1), Env.Pki.RevokedP12);
+            revoked.setVerifyDocument(false);
+            PdfParameters cosign = PdfTests.Params(PdfTests.SignOne(revoked).getResultado());
+            cosign.setVerifyDocument(false);
+            byte[] signed = PdfTests.SignOne(cosign).getResultado();
+            ResponseOcspCache cache = new ResponseOcspCache();
+            // The responder answers "revoked" for the first signer, and with no extra certificates to check, its
+            // signature gets no revocation data.
+            String noExtraCertificates = Directory.CreateDirectory(Path.Combine(Env.Pki.Folder, "none")).FullName;
+            foreach (ProcessResponseSign response in new[] { LtvVerify.ltv("1", signed, noExtraCertificates, PdfTests.Tsa(), Env.Ocsp(), ref cache, null, false),
+                LtvVerify.ltv("1", signed, noExtraCertificates, PdfTests.Tsa(), Env.Ocsp(), ref cache, null) })
+            {
+                Assert.IsFalse(response.isExito());
+                Assert.AreEqual("S0717", response.getMessageResponse().First.Value.getCodigo());
+            }
+        }
+
+        [Test]
+        public void PasswordProtectedPdfGetsLtvInBothOrders()
+        {
+            PdfParameters parameters = PdfTests.Params(PdfTests.MakePdf(2, "secret"));
+            parameters.isCypherPDF("secret");
+            ResponseOcspCache cache = new ResponseOcspCache();
+            CheckLtv(LtvVerify.ltv("1", PdfTests.SignOne(parameters).getResultado(), Env.Pki.TsaCertsFolder, PdfTests.Tsa(), Env.Crl(), ref cache, "secret", false), false, true, "secret");
+            parameters = PdfTests.Params(PdfTests.MakePdf(2, "secret"));
+            parameters.isCypherPDF("secret");
+            parameters.setLtv(Env.Pki.TsaCertsFolder, PdfTests.Tsa(), Env.Crl());
+            CheckLtv(PdfTests.SignOne(parameters), false, false, "secret");
         }
 
         [Test]

@@ -117,9 +117,9 @@ namespace co.com.lorvoro.sign.pdf
 			MemoryStream osLTV = new MemoryStream();
 
 			PdfReader readersLTV = null;
-			// Reopened from the timestamped bytes, again in append mode, to add the validation
-			// data as a second incremental update.
-			readersLTV = new PdfReader(document);
+			// Reopened from the timestamped bytes, with the same password, again in append mode,
+			// to add the validation data as a second incremental update.
+			readersLTV = passwordPDF != null ? new PdfReader(document, new ASCIIEncoding().GetBytes(passwordPDF)) : new PdfReader(document);
 
 			PdfStamper stampersLTV = null;
 			stampersLTV = new PdfStamper(readersLTV, osLTV, '\x0000', true);
@@ -161,6 +161,20 @@ namespace co.com.lorvoro.sign.pdf
 				{
 					return ProcessResponseSign.getBadProcessResponse("S0715", ex);
 				}
+				if (!validate)
+				{
+					break;
+				}
+			}
+
+			// A signature that got no revocation data ends the method with S0717, as in the
+			// overload below.
+			if (!validate)
+			{
+				message.setCodigo("S0717");
+				message.setMensaje(SignException.getMessage("S0717"));
+				processResponse.addMessage(message);
+				return processResponse;
 			}
 					
 			// Close writes the incremental update into osLTV, so it must come before the bytes are
@@ -241,8 +255,8 @@ namespace co.com.lorvoro.sign.pdf
 			LtvVerification v = stamper.LtvVerification;
 			AcroFields fields = stamper.AcroFields;
 
-			// Only the result for the last signature is kept; with no signatures it stays false
-			// and the method reports S0717.
+			// The loop stops at the first signature that gets no revocation data; then, or with no
+			// signatures, validate is false and the method reports S0717.
 			bool validate = false;
 			
 			foreach (string name in fields.GetSignatureNames())
@@ -274,6 +288,10 @@ namespace co.com.lorvoro.sign.pdf
 				catch (Exception ex)
 				{
 					return ProcessResponseSign.getBadProcessResponse("S0715", ex);
+				}
+				if (!validate)
+				{
+					break;
 				}
 			}
 

@@ -281,6 +281,7 @@ namespace co.com.lorvoro.sign.pdf
             {
 
                 PdfReader reader = new PdfReader(PDF);
+                reader.Close();
                 yesOrNot = true;
             }
             catch (IOException ioe)
@@ -302,6 +303,7 @@ namespace co.com.lorvoro.sign.pdf
             {
                 ASCIIEncoding enc = new ASCIIEncoding();
                 PdfReader reader = new PdfReader(PDF, enc.GetBytes(password));
+                reader.Close();
                 yesOrNot = true;
             }
             catch (IOException ioe)

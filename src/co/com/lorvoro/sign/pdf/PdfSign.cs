@@ -228,13 +228,14 @@ namespace co.com.lorvoro.sign.pdf
                 {
                     signature = Convert.FromBase64String(signatures[contSignature]);
                 }
-                catch (IOException e)
+                catch (FormatException e)
                 {
                     MessageResponse messageResponse = new MessageResponse();
                     messageResponse.setCodigo("S0718");
                     messageResponse.setMensaje(SignException.getMessage("S0718"));
                     messageResponse.setTrace(SignException.getStackTrace(e));
                     pdfParameters.PdfParametersSignature.Message = messageResponse;
+                    contSignature++;
                     continue;
                 }
                 pdfParameters.PdfParametersSignature.Signature = signature;
@@ -261,7 +262,7 @@ namespace co.com.lorvoro.sign.pdf
                     {
                         signature = Convert.FromBase64String(signParameters.getHahsSigned().data);
                     }
-                    catch (IOException e)
+                    catch (FormatException e)
                     {
                         MessageResponse messageResponse = new MessageResponse();
                         messageResponse.setCodigo("S0718");
@@ -377,7 +378,8 @@ namespace co.com.lorvoro.sign.pdf
                             catch (System.IO.IOException e)
                             {
                                 responses.Add(ProcessResponseSign.getBadProcessResponse("S0708", e));
-                                continue;
+                                hasError = true;
+                                break;
                             }
 
                            Hashtable unatr = new Hashtable();
@@ -447,7 +449,7 @@ namespace co.com.lorvoro.sign.pdf
                         }
                         else
                         {
-                            responses.Add(LtvVerify.ltv(pdfParameters.Id, result, pdfParameters.getLtvTsaCertificates(), pdfParameters.getLtvTsaProperties(), pdfParameters.getLtvRevocationVerify(), ref responseOcspCache, null));
+                            responses.Add(LtvVerify.ltv(pdfParameters.Id, result, pdfParameters.getLtvTsaCertificates(), pdfParameters.getLtvTsaProperties(), pdfParameters.getLtvRevocationVerify(), ref responseOcspCache, pdfParameters.CypherPDF ? pdfParameters.PasswordPDF : null));
                         }
                     }
                     else
