@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
+using System.Threading;
 using co.com.lorvoro.certitoken;
 using co.com.lorvoro.commons;
 using co.com.lorvoro.listCertificate;
@@ -67,7 +69,11 @@ namespace SignDotNet.Tests
         {
             byte[] content = Encoding.UTF8.GetBytes("contenido firmado en CertiToken");
             PKCS7Parameters first = new PKCS7Parameters(content, Env.Crl(), User(Env.Servers.CertiTokenPassword), Services(), true);
-            byte[] signed = Env.Signer(SignFactory.PKCS7CertiToken, first).signData()[0].getResultado();
+            Sign remote = Env.Signer(SignFactory.PKCS7CertiToken, first);
+            byte[] signed = remote.signData()[0].getResultado();
+            // Each worker thread ends once its answer is stored.
+            Thread[] threads = (Thread[])typeof(PKCS7SignHashCertiToken).GetField("threads", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(remote);
+            Assert.IsTrue(threads.All(t => t.Join(5000)));
 
             PKCS7Parameters second = new PKCS7Parameters(signed, Env.Crl(), User(Env.Servers.CertiTokenPassword), Services(), true);
             ProcessResponseSign coSigned = Env.Signer(SignFactory.PKCS7CertiToken, second).signData()[0];

@@ -5,12 +5,14 @@ using System.Linq;
 using System.Text;
 using co.com.lorvoro.commons;
 using co.com.lorvoro.sign;
+using co.com.lorvoro.sign.certificate;
 using co.com.lorvoro.sign.pkcs7;
 using co.com.lorvoro.verify.certificates.revocation;
 using com.lorvoro.sign.certificate;
 using NUnit.Framework;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Cms;
+using Org.BouncyCastle.Asn1.Nist;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Pkcs;
 
@@ -127,6 +129,8 @@ namespace SignDotNet.Tests
             {
                 CollectionAssert.IsEmpty(PKCS7SignVerify.verifyPKCS7(j.getResultado(), null, Env.Ocsp(), true));
             }
+            // Base64 that holds no CMS: each document still gets its own failed response.
+            CollectionAssert.AreEqual(new[] { "S0721", "S0721" }, signer.joinPKCS7Signatures("AAAA%AAAA%").Select(j => j.getMessageResponse().First.Value.getCodigo()).ToArray());
         }
 
         [Test]
@@ -139,6 +143,10 @@ namespace SignDotNet.Tests
             ProcessResponseSign hashSignature = Sign(SignFactory.PKCS7Hash, named);
             byte[] joined = joiner.joinPKCS7Signatures(Convert.ToBase64String(hashSignature.getResultado()) + "%").Single().getResultado();
             CollectionAssert.IsEmpty(PKCS7SignVerify.verifyPKCS7(joined, null, Env.Crl(), true));
+
+            PKCS7Parameters remote = new PKCS7Parameters(hash, Env.Crl(), new CertificateFromCertiToken("1001", "clave", "1", "CN=CA"), null, false);
+            remote.FileNameAndExtension = "documento.txt";
+            Assert.AreEqual("S0300", Sign(SignFactory.PKCS7Hash, remote).getMessageResponse().First.Value.getCodigo());
 
             ProcessResponseSign plain = Sign(SignFactory.PKCS7Hash, Params(Content, true));
             CollectionAssert.AreEqual(Content, Clear(new CmsSignedData(plain.getResultado())));
@@ -153,7 +161,23 @@ namespace SignDotNet.Tests
             PKCS7Parameters p = new PKCS7Parameters(File.OpenRead(input), File.Create(output), Env.Crl(), new CertificateFromPath(Env.Pki.SignerP12, Env.Pki.Password), null, true);
             ProcessResponseSign r = Env.Signer(SignFactory.PKCS7Hash, p).signStream().Single();
             Assert.IsTrue(r.isExito(), Env.Messages(r));
-            CollectionAssert.AreEqual(Content, Clear(new CmsSignedData(File.ReadAllBytes(output))));
+            CmsSignedData cms = new CmsSignedData(File.ReadAllBytes(output));
+            CollectionAssert.AreEqual(Content, Clear(cms));
+            Assert.AreEqual(NistObjectIdentifiers.IdSha256.Id, cms.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single().DigestAlgOid);
+
+            // A PKCS#12 file whose first entry holds only a certificate.
+            Pkcs12Store source = new Pkcs12Store(new MemoryStream(File.ReadAllBytes(Env.Pki.SignerP12)), Env.Pki.Password.ToCharArray());
+            string alias = source.Aliases.Cast<string>().First(source.IsKeyEntry);
+            Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+            store.SetCertificateEntry("autoridad", new X509CertificateEntry(Env.Pki.CaCert));
+            store.SetKeyEntry("firmante", source.GetKey(alias), source.GetCertificateChain(alias));
+            string p12 = Path.Combine(dir, "ca-first.p12");
+            using (FileStream fs = File.Create(p12)) store.Save(fs, Env.Pki.Password.ToCharArray(), new Org.BouncyCastle.Security.SecureRandom());
+            Pkcs12Store loaded = new Pkcs12Store(new MemoryStream(File.ReadAllBytes(p12)), Env.Pki.Password.ToCharArray());
+            Assert.IsFalse(loaded.IsKeyEntry(loaded.Aliases.Cast<string>().First()));
+            p = new PKCS7Parameters(File.OpenRead(input), File.Create(Path.Combine(dir, "hout2.p7m")), Env.Crl(), new CertificateFromPath(p12, Env.Pki.Password), null, true);
+            r = Env.Signer(SignFactory.PKCS7Hash, p).signStream().Single();
+            Assert.IsTrue(r.isExito(), Env.Messages(r));
         }
 
         [Test]

@@ -180,16 +180,6 @@ namespace co.com.lorvoro.sign.pkcs7
                     else {
                         p.EncodeAndSign(cert, false, fs, fs2);
                     }
-                    // The streams are closed only when signing succeeds; on an exception they stay
-                    // open.
-                    if (signParameters.getFileStreamToSign() != null)
-                    {
-                        signParameters.getFileStreamToSign().Close();
-                    }
-                    if (signParameters.getFileStreamSigned() != null)
-                    {
-                        signParameters.getFileStreamSigned().Close();
-                    }
                     // A null byte array is the success result because the signed output was
                     // written to the target stream.
                     respuesta.Add(new ProcessResponseSign((byte[])null));
@@ -203,6 +193,15 @@ namespace co.com.lorvoro.sign.pkcs7
                     if (x509Store != null)
                     {
                         x509Store.Close();
+                    }
+                    // The streams are closed whether signing succeeds or throws.
+                    if (signatureParameter.getFileStreamToSign() != null)
+                    {
+                        signatureParameter.getFileStreamToSign().Close();
+                    }
+                    if (signatureParameter.getFileStreamSigned() != null)
+                    {
+                        signatureParameter.getFileStreamSigned().Close();
                     }
                 }
 

@@ -268,6 +268,7 @@ namespace co.com.lorvoro.sign.pkcs7
                 catch (Exception e)
                 {
                     Console.WriteLine(e.ToString());
+                    processResponseSigns.Add(ProcessResponseSign.getBadProcessResponse("S0721", e));
                 }
 
             }
@@ -378,7 +379,7 @@ namespace co.com.lorvoro.sign.pkcs7
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
-                return null;
+                return ProcessResponseSign.getBadProcessResponse("S0300", e);
             }
 
             return processResponseSign;
@@ -494,7 +495,10 @@ namespace co.com.lorvoro.sign.pkcs7
                     if (alias == null)
                     {
                         IEnumerator enumerator = pkcs12Store.Aliases.GetEnumerator();
-                        enumerator.MoveNext();
+                        // The first alias that holds a key; a certificate-only entry has none.
+                        while (enumerator.MoveNext() && !pkcs12Store.IsKeyEntry((string)enumerator.Current))
+                        {
+                        }
 
                         alias = (string)enumerator.Current;
                     }
@@ -505,7 +509,7 @@ namespace co.com.lorvoro.sign.pkcs7
 
                     CmsSignedDataStreamGenerator signedDataStreamGenerator = new CmsSignedDataStreamGenerator();
 
-                    signedDataStreamGenerator.AddSigner(key.Key, cert.Certificate, CmsSignedDataStreamGenerator.DigestSha1);
+                    signedDataStreamGenerator.AddSigner(key.Key, cert.Certificate, CmsSignedDataStreamGenerator.DigestSha256);
 
                     ArrayList collList = new ArrayList();
 
@@ -562,6 +566,12 @@ namespace co.com.lorvoro.sign.pkcs7
 
                     processResponseSigns.Add(ProcessResponseSign.getBadProcessResponse("S0300", e));
                     return processResponseSigns;
+                }
+                finally
+                {
+                    // Closed on every path; on success they are already closed above.
+                    inFile?.Close();
+                    outFile?.Close();
                 }
 
                 if (pkcs7Parameters.isVerifyDocument())

@@ -139,7 +139,6 @@ namespace co.com.lorvoro.sign.pkcs7
 
             // Interlocked keeps the completion count exact when threads finish at the same time.
             Interlocked.Increment(ref threadsCompletes);
-            Thread.CurrentThread.Join();
             Thread.CurrentThread.Abort();
         }
 
