@@ -28,7 +28,7 @@ namespace SignDotNet.Tests
             ProcessResponseSign response = Env.Signer(type, parameters).signData()[0];
             Assert.IsTrue(response.isExito(), Env.Messages(response));
             XmlDocument signedDocument = new XmlDocument { PreserveWhitespace = true };
-            signedDocument.LoadXml(Encoding.Default.GetString(response.getResultado()));
+            signedDocument.LoadXml(Encoding.UTF8.GetString(response.getResultado()));
             return signedDocument;
         }
 
@@ -39,15 +39,16 @@ namespace SignDotNet.Tests
             return signedXml.CheckSignature();
         }
 
-        [Test]
-        public void XmlEnvelopingWrapsTheDocumentInASignatureThatVerifies()
+        [TestCase("contenido")]
+        [TestCase("")]
+        public void XmlEnvelopingWrapsTheDocumentInASignatureThatVerifies(String tag)
         {
-            XmlParameters parameters = new XmlParameters(Encoding.UTF8.GetBytes("<factura><total>100</total></factura>"), null,
-                Env.Certificate(Env.Pki.SignerP12), new[] { "contenido" });
+            XmlParameters parameters = new XmlParameters(Encoding.UTF8.GetBytes("<factura><item>año</item><total>100</total></factura>"), null,
+                Env.Certificate(Env.Pki.SignerP12), new[] { tag });
             XmlDocument signed = SignXml(SignFactory.XMLEnveloping, parameters);
 
             Assert.AreEqual("Signature", signed.DocumentElement.LocalName);
-            StringAssert.Contains("<total>100</total>", signed.OuterXml);
+            StringAssert.Contains("<item>año</item><total>100</total>", signed.OuterXml);
             Assert.IsTrue(CheckSignature(signed));
         }
 

@@ -13,9 +13,9 @@ namespace SignDotNet.Tests
     {
         private const string Xml = "<factura><item Id=\"detalle\">Servicio de prueba</item><total>100</total></factura>";
 
-        private static byte[] Sign(string type, string tag)
+        private static byte[] Sign(string type, string tag, byte[] xml = null)
         {
-            XmlParameters p = new XmlParameters(Encoding.UTF8.GetBytes(Xml), Env.Ocsp(), Env.Certificate(Env.Pki.SignerP12), new[] { tag });
+            XmlParameters p = new XmlParameters(xml ?? Encoding.UTF8.GetBytes(Xml), Env.Ocsp(), Env.Certificate(Env.Pki.SignerP12), new[] { tag });
             ProcessResponseSign r = Env.Signer(type, p).signData().Single();
             Assert.IsTrue(r.isExito(), Env.Messages(r));
             return r.getResultado();
@@ -28,6 +28,15 @@ namespace SignDotNet.Tests
             byte[] signed = Sign(type, tag);
             StringAssert.Contains("<Signature", Encoding.UTF8.GetString(signed));
             CollectionAssert.IsEmpty(XmlVerify.verifyEnveloped(signed, Env.Crl()));
+        }
+
+        [TestCase("xml.XmlEnveloped", "")]
+        [TestCase("xml.XmlXadesEPESFE", "detalle")]
+        public void Sign_Enveloped_WritesTheDeclaredEncoding(string type, string tag)
+        {
+            Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
+            byte[] signed = Sign(type, tag, latin1.GetBytes("<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>" + Xml.Replace("prueba", "año")));
+            StringAssert.Contains("Servicio de año", latin1.GetString(signed));
         }
 
         [TestCase("Servicio de prueba", "Servicio alterado", "VS01")]

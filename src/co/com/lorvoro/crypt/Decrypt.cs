@@ -26,15 +26,18 @@ namespace co.com.lorvoro.crypt
             e.MoveNext();
             KeyTransRecipientInformation recipient = (KeyTransRecipientInformation)e.Current;            
             // Exportable is required because GetRsaKeyPair exports the private RSA parameters from
-            // the provider.
-            X509Certificate2 c_private = new X509Certificate2(privateKey, passPrivateKey, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
-            // Only an RSA key held by RSACryptoServiceProvider passes this cast. A certificate
-            // without a private key gives null.
-            RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)c_private.PrivateKey;
-            if (rsa == null)
-                throw new CryptographicException("El certificado seleccionado no tiene llave privada");
-            
-            AsymmetricCipherKeyPair kp = DotNetUtilities.GetRsaKeyPair(rsa);
+            // the provider. The key is not persisted, and the certificate is disposed once exported.
+            AsymmetricCipherKeyPair kp;
+            using (X509Certificate2 c_private = new X509Certificate2(privateKey, passPrivateKey, X509KeyStorageFlags.Exportable))
+            {
+                // Only an RSA key held by RSACryptoServiceProvider passes this cast. A certificate
+                // without a private key gives null.
+                RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)c_private.PrivateKey;
+                if (rsa == null)
+                    throw new CryptographicException("El certificado seleccionado no tiene llave privada");
+
+                kp = DotNetUtilities.GetRsaKeyPair(rsa);
+            }
                         
             ICipherParameters key = kp.Private;            
             byte[] content = recipient.GetContent(key);                        

@@ -333,7 +333,10 @@ namespace co.com.lorvoro.sign.utils
                 // Whitespace is preserved because changing it would break the digests of signed
                 // XML.
                 document.PreserveWhitespace = true;
-                document.Load(new XmlTextReader(xmlSourcePath));
+                using (XmlTextReader reader = new XmlTextReader(xmlSourcePath))
+                {
+                    document.Load(reader);
+                }
             }
             catch (XmlException ex)
             {

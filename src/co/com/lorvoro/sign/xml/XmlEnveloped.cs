@@ -107,7 +107,7 @@ namespace co.com.lorvoro.sign.xml
                     content.DocumentElement.AppendChild(content.ImportNode(signatureXML, true));
 
                     // Get the bytes of the signed XML document                    
-                    byte[] signResult = Encoding.Default.GetBytes(content.OuterXml);
+                    byte[] signResult = Encoding.GetEncoding(content.FirstChild is XmlDeclaration d && d.Encoding != "" ? d.Encoding : "utf-8").GetBytes(content.OuterXml);
 
                     // When verification fails, a response is returned without bytes and with the
                     // verifier's messages.

@@ -66,13 +66,13 @@ namespace co.com.lorvoro.sign.xml
                     dataObject.Data = messageToSign.ChildNodes;
                     // Only tagsToSign[0] is used. An empty array throws IndexOutOfRangeException,
                     // and null throws NullReferenceException; both are reported as S0300.
-                    dataObject.Id = (signatureParameters.tagsToSign[0].Equals("")) ? "" : signatureParameters.tagsToSign[0];
+                    dataObject.Id = (signatureParameters.tagsToSign[0].Equals("")) ? "Object" : signatureParameters.tagsToSign[0];
                     signature.AddObject(dataObject);
 
                     Reference reference = new Reference();
-                    // The Uri must match the DataObject Id set above; with "" the reference covers
-                    // the whole document that holds the signature.
-                    reference.Uri = (signatureParameters.tagsToSign[0].Equals("")) ? "" : "#" + signatureParameters.tagsToSign[0];
+                    // The Uri must match the DataObject Id set above; with "" the object is named
+                    // "Object", because an empty Uri would cover the output, signature included.
+                    reference.Uri = "#" + dataObject.Id;
                     signature.AddReference(reference);
 
                     KeyInfo keyInfo = new KeyInfo();
@@ -90,12 +90,12 @@ namespace co.com.lorvoro.sign.xml
                     // placed before the Signature root.
                     xmlSignedFinalPrepared.LoadXml(signature.GetXml().OuterXml);
                     XmlDeclaration documentDeclaration = xmlSignedFinalPrepared.CreateXmlDeclaration("1.0", null, null);
-                    // The declaration's encoding comes from XmlEncodingDeclaration; it is only a
-                    // label and does not change the Encoding.Default bytes below.
+                    // The declaration's encoding comes from XmlEncodingDeclaration, and the bytes
+                    // below use it, or UTF-8 when it names none.
                     documentDeclaration.Encoding = signatureParameters.XmlEncodingDeclaration;
                     xmlSignedFinalPrepared.PrependChild(documentDeclaration);
 
-                    byte[] signResult = Encoding.Default.GetBytes(xmlSignedFinalPrepared.OuterXml);
+                    byte[] signResult = Encoding.GetEncoding(documentDeclaration.Encoding != "" ? documentDeclaration.Encoding : "utf-8").GetBytes(xmlSignedFinalPrepared.OuterXml);
 
                     lResult.Add(new ProcessResponseSign(signResult));
                 }

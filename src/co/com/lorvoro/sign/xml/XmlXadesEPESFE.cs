@@ -108,9 +108,8 @@ namespace co.com.lorvoro.sign.xml
                     // Se agrega la firma al final del elemento raiz del xml firmado
                     content.DocumentElement.AppendChild(content.ImportNode(signatureXML, true));
 
-                    // Encoding.Default is the system code page, so the bytes may differ from the
-                    // encoding declared in the XML.
-                    byte[] signResult = Encoding.Default.GetBytes(content.OuterXml);
+                    // The bytes use the encoding declared in the XML, or UTF-8 when it declares none.
+                    byte[] signResult = Encoding.GetEncoding(content.FirstChild is XmlDeclaration d && d.Encoding != "" ? d.Encoding : "utf-8").GetBytes(content.OuterXml);
 
                     // Verification runs against the bytes exactly as they will be returned, so any
                     // encoding problem from the previous step shows up here.
