@@ -13,7 +13,6 @@ using co.com.lorvoro.sign.pdf;
 using iTextSharpCert.text.pdf;
 using NUnit.Framework;
 using Org.BouncyCastle.Cms;
-using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.X509.Store;
 using Rectangle = iTextSharpCert.text.Rectangle;
 using LT = iTextSharp.text;
@@ -188,12 +187,9 @@ namespace SignDotNet.Tests
         public void JoinsSignaturesMadeElsewhereOverTheHashes()
         {
             PdfSign signer = (PdfSign)Env.Signer(SignFactory.PDF, Params(MakePdf(2)));
-            Pkcs12Store store = new Pkcs12StoreBuilder().Build();
-            store.Load(File.OpenRead(Env.Pki.SignerP12), Env.Pki.Password.ToCharArray());
-            String alias = store.Aliases.Cast<String>().First(store.IsKeyEntry);
             CmsSignedDataGenerator generator = new CmsSignedDataGenerator();
-            generator.AddSigner(store.GetKey(alias).Key, store.GetCertificate(alias).Certificate, CmsSignedGenerator.DigestSha1);
-            generator.AddCertificates(X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(new[] { store.GetCertificate(alias).Certificate })));
+            generator.AddSigner(Env.Pki.Signer.Key, Env.Pki.Signer.Cert, CmsSignedGenerator.DigestSha1);
+            generator.AddCertificates(X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(new[] { Env.Pki.Signer.Cert })));
             String signatures = "";
             foreach (String hash in signer.getHashs().Split(new[] { '%' }, StringSplitOptions.RemoveEmptyEntries))
             {

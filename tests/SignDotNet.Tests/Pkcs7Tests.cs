@@ -166,11 +166,9 @@ namespace SignDotNet.Tests
             Assert.AreEqual(NistObjectIdentifiers.IdSha256.Id, cms.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single().DigestAlgOid);
 
             // A PKCS#12 file whose first entry holds only a certificate.
-            Pkcs12Store source = new Pkcs12Store(new MemoryStream(File.ReadAllBytes(Env.Pki.SignerP12)), Env.Pki.Password.ToCharArray());
-            string alias = source.Aliases.Cast<string>().First(source.IsKeyEntry);
             Pkcs12Store store = new Pkcs12StoreBuilder().Build();
             store.SetCertificateEntry("autoridad", new X509CertificateEntry(Env.Pki.CaCert));
-            store.SetKeyEntry("firmante", source.GetKey(alias), source.GetCertificateChain(alias));
+            store.SetKeyEntry("firmante", new AsymmetricKeyEntry(Env.Pki.Signer.Key), new[] { new X509CertificateEntry(Env.Pki.Signer.Cert), new X509CertificateEntry(Env.Pki.CaCert) });
             string p12 = Path.Combine(dir, "ca-first.p12");
             using (FileStream fs = File.Create(p12)) store.Save(fs, Env.Pki.Password.ToCharArray(), new Org.BouncyCastle.Security.SecureRandom());
             Pkcs12Store loaded = new Pkcs12Store(new MemoryStream(File.ReadAllBytes(p12)), Env.Pki.Password.ToCharArray());
@@ -190,16 +188,13 @@ namespace SignDotNet.Tests
         // What an external signer does with the SHA-1 hash: a detached CMS whose messageDigest is the hash.
         private static byte[] ExternalSign(byte[] hash)
         {
-            Pkcs12Store store;
-            using (FileStream fs = File.OpenRead(Env.Pki.SignerP12)) store = new Pkcs12Store(fs, Env.Pki.Password.ToCharArray());
-            string alias = store.Aliases.Cast<string>().First(store.IsKeyEntry);
             Asn1EncodableVector v = new Asn1EncodableVector();
             v.Add(new Org.BouncyCastle.Asn1.Cms.Attribute(CmsAttributes.MessageDigest, new DerSet(new DerOctetString(hash))));
             CmsSignedDataGenerator gen = new CmsSignedDataGenerator();
-            gen.AddSigner(store.GetKey(alias).Key, store.GetCertificate(alias).Certificate, CmsSignedDataGenerator.DigestSha1,
+            gen.AddSigner(Env.Pki.Signer.Key, Env.Pki.Signer.Cert, CmsSignedDataGenerator.DigestSha1,
                 new DefaultSignedAttributeTableGenerator(new AttributeTable(v)), null);
             gen.AddCertificates(Org.BouncyCastle.X509.Store.X509StoreFactory.Create("Certificate/Collection",
-                new Org.BouncyCastle.X509.Store.X509CollectionStoreParameters(new[] { store.GetCertificate(alias).Certificate })));
+                new Org.BouncyCastle.X509.Store.X509CollectionStoreParameters(new[] { Env.Pki.Signer.Cert })));
             return gen.Generate(CmsSignedDataGenerator.Data, null, false).GetEncoded();
         }
     }
