@@ -12,10 +12,10 @@ namespace co.com.lorvoro.certitoken
     {
         private String URL_MS_SIGN, URL_MS_LIST_CERTIFICATE;
         
-        public CertiTokenConfiguration(String uRL_MS_SIGN, String uRL_MS_LIST_CERTIFICATE)
+        public CertiTokenConfiguration(String urlMsSign, String urlMsListCertificate)
         {
-            this.URL_MS_SIGN = uRL_MS_SIGN;
-            this.URL_MS_LIST_CERTIFICATE = uRL_MS_LIST_CERTIFICATE;
+            this.URL_MS_SIGN = urlMsSign;
+            this.URL_MS_LIST_CERTIFICATE = urlMsListCertificate;
         }
 
         /// <summary>
@@ -36,9 +36,9 @@ namespace co.com.lorvoro.certitoken
             return URL_MS_SIGN;
         }
 
-        public void setURL_MS_SIGN(string uRL_MS_SIGN)
+        public void setURL_MS_SIGN(string urlMsSign)
         {
-            URL_MS_SIGN = uRL_MS_SIGN;
+            URL_MS_SIGN = urlMsSign;
         }
 
         public string getURL_MS_LIST_CERTIFICATE()
@@ -46,9 +46,9 @@ namespace co.com.lorvoro.certitoken
             return URL_MS_LIST_CERTIFICATE;
         }
 
-        public void setURL_MS_LIST_CERTIFICATE(string uRL_MS_LIST_CERTIFICATE)
+        public void setURL_MS_LIST_CERTIFICATE(string urlMsListCertificate)
         {
-            URL_MS_LIST_CERTIFICATE = uRL_MS_LIST_CERTIFICATE;
+            URL_MS_LIST_CERTIFICATE = urlMsListCertificate;
         }
     }
 }

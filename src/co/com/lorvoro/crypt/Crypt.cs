@@ -30,22 +30,21 @@ namespace co.com.lorvoro.crypt
             // Builds a CMS EnvelopedData. The content is encrypted once with a fresh symmetric
             // key, and that key is wrapped for each recipient added below.
             CmsEnvelopedDataGenerator cmsEnvelopedDataGenerator = new CmsEnvelopedDataGenerator();            
-            MemoryStream msOut = new MemoryStream(cer);
+            MemoryStream certificateStream = new MemoryStream(cer);
 
             // The bytes must be a DER-encoded X.509 certificate. Only the first ASN.1 object is
             // read, so any bytes after it are not used.
-            Org.BouncyCastle.X509.X509Certificate ibcPubKey = new Org.BouncyCastle.X509.X509Certificate(X509CertificateStructure.GetInstance(new Asn1InputStream(msOut).ReadObject()));
+            Org.BouncyCastle.X509.X509Certificate recipientCertificate = new Org.BouncyCastle.X509.X509Certificate(X509CertificateStructure.GetInstance(new Asn1InputStream(certificateStream).ReadObject()));
             // Key-transport recipient: the content key is encrypted with the certificate's public
             // key, so only the holder of the matching private key can open the envelope.
-            cmsEnvelopedDataGenerator.AddKeyTransRecipient(ibcPubKey);            
+            cmsEnvelopedDataGenerator.AddKeyTransRecipient(recipientCertificate);            
             // AES-256 in CBC mode protects the content. The generator creates the random key and
             // IV itself.
             String encryptionOid = CmsEnvelopedGenerator.Aes256Cbc;
             CmsEnvelopedData cmsEnvelopedData = cmsEnvelopedDataGenerator.Generate(new CmsProcessableByteArray(data), encryptionOid);
             // The DER encoding of the whole envelope, which Decrypt.decrypData(byte[], String,
             // byte[]) parses back.
-            byte[] encoded = cmsEnvelopedData.GetEncoded();            
-            return encoded;
+            return cmsEnvelopedData.GetEncoded();
         }
 
         /// <summary>

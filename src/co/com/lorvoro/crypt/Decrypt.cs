@@ -40,8 +40,7 @@ namespace co.com.lorvoro.crypt
             }
                         
             ICipherParameters key = kp.Private;            
-            byte[] content = recipient.GetContent(key);                        
-            return content;
+            return recipient.GetContent(key);
         }
 
         /// <summary>

@@ -217,8 +217,7 @@ namespace co.com.lorvoro.keystore
             {
                 // Uses default key storage flags. HasPrivateKey is not checked, so callers must
                 // confirm the file held a key before signing.
-                X509Certificate2 certificate = new X509Certificate2(pkcs12CertificatePath, pkcs12CertificatePassword);
-                return certificate;
+                return new X509Certificate2(pkcs12CertificatePath, pkcs12CertificatePassword);
             }
             catch (System.Security.Cryptography.CryptographicException ce)
             {
@@ -245,8 +244,7 @@ namespace co.com.lorvoro.keystore
             {
                 // Same as the path overload: HasPrivateKey is not checked, so callers must confirm
                 // the key is present.
-                X509Certificate2 certificate = new X509Certificate2(pkcs12CertificateByteArray, pkcs12CertificatePassword);
-                return certificate;
+                return new X509Certificate2(pkcs12CertificateByteArray, pkcs12CertificatePassword);
             }
             catch (System.Security.Cryptography.CryptographicException ce)
             {

@@ -43,22 +43,22 @@ namespace co.com.lorvoro.listCertificate
                     dataStream = response.GetResponseStream();
                     StreamReader reader = new StreamReader(dataStream);
                     String json = reader.ReadToEnd();
-                    Entity getListCertificates = JsonConvert.DeserializeObject<Entity>(json);
+                    Entity entity = JsonConvert.DeserializeObject<Entity>(json);
                     //- close the stream -
                     reader.Close();
                     dataStream.Close();
                     response.Close();
                     // Success needs code 200 and a non-empty nuip. Any other reply is parsed again
                     // from the same JSON as an ErrorResponse.
-                    if (getListCertificates == null || getListCertificates.code != 200 || getListCertificates.nuip == "")
+                    if (entity == null || entity.code != 200 || entity.nuip == "")
                     {
                         ErrorResponse error = JsonConvert.DeserializeObject<ErrorResponse>(json);
                         error.IsSuccess = false;
                         return error;
                     }
 
-                    getListCertificates.IsSuccess = true;
-                    return getListCertificates;
+                    entity.IsSuccess = true;
+                    return entity;
                 }
                 catch (WebException ex)
                 {
@@ -67,14 +67,14 @@ namespace co.com.lorvoro.listCertificate
                     if (ex.Status == WebExceptionStatus.ProtocolError)
                     {
                         var response = ex.Response as HttpWebResponse;
-                        var resp = (int)response.StatusCode;
+                        var statusCode = (int)response.StatusCode;
                         if (response != null)
                         {
-                            if (resp == 401)
+                            if (statusCode == 401)
                             {
                                 throw new SignException("Las credenciales de autenticación no son correctas para el usuario: " + certificateRequest.nuip);
                             }
-                            if (resp == 403)
+                            if (statusCode == 403)
                             {
                                 throw new SignException("No existe el usuario ingresado: "+certificateRequest.nuip);
                             }

@@ -79,14 +79,14 @@ namespace co.com.lorvoro.microservice
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
                     var response = ex.Response as HttpWebResponse;
-                    var resp = (int)response.StatusCode;
+                    var statusCode = (int)response.StatusCode;
                     if (response != null)
                     {
-                        if (resp == 401)
+                        if (statusCode == 401)
                         {
                             throw new SignException("Las credenciales de autenticación no son correctas");
                         }
-                        if (resp == 403)
+                        if (statusCode == 403)
                         {
                             throw new SignException("No existe el usuario ingresado: ");
                         }

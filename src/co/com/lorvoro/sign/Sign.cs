@@ -63,12 +63,12 @@ namespace co.com.lorvoro.sign
         /// with the wrong type, or the first one that fails validation, stops the loop, and later
         /// entries are not checked.
         /// </summary>
-        protected internal void validateClassAndParameters(Type classList)
+        protected internal void validateClassAndParameters(Type expectedType)
         {
             foreach (SignatureParameters signatureParameters in this.signatureParameters)
             {
-                // IsInstanceOfType also accepts subclasses of classList, not only the exact type.
-                if (!classList.IsInstanceOfType(signatureParameters))
+                // IsInstanceOfType also accepts subclasses of expectedType, not only the exact type.
+                if (!expectedType.IsInstanceOfType(signatureParameters))
                 {
                     throw new SignatureParametersException(SignatureParametersException.getMessage("S0106"));
                 }

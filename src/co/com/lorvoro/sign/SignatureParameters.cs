@@ -136,8 +136,8 @@ namespace co.com.lorvoro.sign
         /// <summary>
         /// Método que valida los datos por defecto
         /// </summary>
-        /// <param name="exception"> Id del mensaje de excepción</param>
-        protected void validateData(string exception)
+        /// <param name="messageCode"> Id del mensaje de excepción</param>
+        protected void validateData(string messageCode)
         {
             // At least one input is required, bytesToSign or fileStreamToSign. bytesToSign1 and
             // fileStreamSigned are not checked.
@@ -145,19 +145,19 @@ namespace co.com.lorvoro.sign
             {
                 // Each message starts with the text looked up for the given exception id, then
                 // names the field; the first failing rule is the one thrown.
-                throw new SignatureParametersException(SignatureParametersException.getMessage(exception) + " Los bytes o el File Stream del documento a firmar no pueden ser nulos.");
+                throw new SignatureParametersException(SignatureParametersException.getMessage(messageCode) + " Los bytes o el File Stream del documento a firmar no pueden ser nulos.");
             }
             // verifyDocument defaults to true, so revocationVerify is required unless verification
             // is switched off with setVerifyDocument(false).
             if (verifyDocument && revocationVerify == null)
             {
-                throw new SignatureParametersException(SignatureParametersException.getMessage(exception) + " La configuración para validar revocación no puede ser nula");
+                throw new SignatureParametersException(SignatureParametersException.getMessage(messageCode) + " La configuración para validar revocación no puede ser nula");
             }
             // certiToken defaults to false, so certiTokenConf may stay null unless token signing
             // is enabled.
             if (certiToken && certiTokenConf == null)
             {
-                throw new SignatureParametersException(SignatureParametersException.getMessage(exception) + " La configuración para CertiToken no puede ser nula");
+                throw new SignatureParametersException(SignatureParametersException.getMessage(messageCode) + " La configuración para CertiToken no puede ser nula");
             }
         }
 

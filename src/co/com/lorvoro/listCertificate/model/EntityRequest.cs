@@ -52,11 +52,10 @@ namespace co.com.lorvoro.listCertificate.model
                 throw new SignatureParametersException(SignatureParametersException.getMessage("S0300"));
 
             byte[] hashpass = UtilsSign.sha256Hash(password);
-            string passworsha256 = UtilsSign.Base64Encode(hashpass);
+            string passwordSha256 = UtilsSign.Base64Encode(hashpass);
             // The result is "{x-sha256}" followed by Base64 text. A 32-byte digest gives 44 Base64
             // characters, the last one "=".
-            string val = "{x-sha256}" + passworsha256;
-            return val;
+            return "{x-sha256}" + passwordSha256;
         }
     }
 }

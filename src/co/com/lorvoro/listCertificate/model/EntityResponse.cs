@@ -18,8 +18,7 @@ namespace co.com.lorvoro.listCertificate.model
             {
                 // Throws InvalidCastException when the instance is an ErrorResponse. Check
                 // IsSuccess first.
-                Entity entity = (Entity)((object)(this));
-                return entity;
+                return (Entity)this;
 
             }
         }
@@ -28,8 +27,7 @@ namespace co.com.lorvoro.listCertificate.model
             get
             {
                 // Throws InvalidCastException when the instance is an Entity.
-                ErrorResponse error = (ErrorResponse)((object)(this));
-                return error;
+                return (ErrorResponse)this;
 
             }
         }
