@@ -45,7 +45,7 @@ namespace co.com.lorvoro.sign.pkcs7
 
             foreach (PKCS7Parameters signatureParameter in this.signatureParameters)
             {
-                PKCS7Parameters signParameters = (PKCS7Parameters)signatureParameter;
+                PKCS7Parameters signParameters = signatureParameter;
 
                 byte[] byteArraySigned = null;
 
@@ -168,17 +168,17 @@ namespace co.com.lorvoro.sign.pkcs7
                 try
                 {
                     X509Certificate2 cert = signatureParameter.certificateConf.certificateX509;
-                    PKCS7Parameters signParameters = (PKCS7Parameters)signatureParameter;
+                    PKCS7Parameters signParameters = signatureParameter;
                     FileStream fs = signParameters.getFileStreamToSign();
-                    FileStream fs2 = signParameters.getFileStreamSigned();
+                    FileStream fileStreamSigned = signParameters.getFileStreamSigned();
                     
-                    SignedLargeCMS p = new SignedLargeCMS();
+                    SignedLargeCMS signedLargeCms = new SignedLargeCMS();
                     if (coSign)
                     {
-                        p.coSignLargeFile(cert, fs, fs2);
+                        signedLargeCms.coSignLargeFile(cert, fs, fileStreamSigned);
                     }
                     else {
-                        p.EncodeAndSign(cert, false, fs, fs2);
+                        signedLargeCms.EncodeAndSign(cert, false, fs, fileStreamSigned);
                     }
                     // A null byte array is the success result because the signed output was
                     // written to the target stream.

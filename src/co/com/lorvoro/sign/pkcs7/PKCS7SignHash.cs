@@ -48,8 +48,8 @@ namespace co.com.lorvoro.sign.pkcs7
             {
                 PKCS7Parameters pkcs7ParametersLocal = ((PKCS7Parameters)signatureParametersLocal);
 
-                HashAlgorithm objhash = null;
-                objhash = new SHA1CryptoServiceProvider();
+                HashAlgorithm sha1 = null;
+                sha1 = new SHA1CryptoServiceProvider();
 
                 byte[] bytes = pkcs7ParametersLocal.getBytesToSign();
 
@@ -63,23 +63,23 @@ namespace co.com.lorvoro.sign.pkcs7
 
                 VerifySign verifier = VerifySignFactory.GetVerifier(VerifySignFactory.PKCS7AttachedFile, signParameters);
 
-                ProcessResponseVerify verifyDocument = verifier.verifyDocument(true);
+                ProcessResponseVerify verifyResponse = verifier.verifyDocument(true);
 
-                if (verifyDocument.getDocumentClear() != null)
+                if (verifyResponse.getDocumentClear() != null)
                 {
-                    bytes = verifyDocument.getDocumentClear();
+                    bytes = verifyResponse.getDocumentClear();
                     pkcs7ParametersLocal.setBytesToSign1(bytes);
                 }
 
                 if (pkcs7ParametersLocal.FileNameAndExtension != null && !(pkcs7ParametersLocal.FileNameAndExtension.Equals("")))
                 {
-                    hashb64 = hashb64 + Convert.ToBase64String(objhash.ComputeHash(bytes)) + "$" + pkcs7ParametersLocal.FileNameAndExtension + "%";
+                    hashb64 = hashb64 + Convert.ToBase64String(sha1.ComputeHash(bytes)) + "$" + pkcs7ParametersLocal.FileNameAndExtension + "%";
                 }
                     
                 else
                 {
                     pkcs7ParametersLocal.FileNameAndExtension = "defaultName.dat";
-                    hashb64 = hashb64 + Convert.ToBase64String(objhash.ComputeHash(bytes)) + "$" + pkcs7ParametersLocal.FileNameAndExtension + "%";
+                    hashb64 = hashb64 + Convert.ToBase64String(sha1.ComputeHash(bytes)) + "$" + pkcs7ParametersLocal.FileNameAndExtension + "%";
                 }
                     
             }
@@ -105,9 +105,9 @@ namespace co.com.lorvoro.sign.pkcs7
 
             int indexSignature = 0;
 
-            foreach (SignatureParameters signatureParameters in signatureParameters)
+            foreach (SignatureParameters signatureParameter in signatureParameters)
             {
-                PKCS7Parameters pkcs7Parameters = (PKCS7Parameters)signatureParameters;
+                PKCS7Parameters pkcs7Parameters = (PKCS7Parameters)signatureParameter;
 
                 byte[] decodedBase64SignatureBytes = null;
                 try
@@ -139,18 +139,18 @@ namespace co.com.lorvoro.sign.pkcs7
         /// <returns></returns>
         public List<ProcessResponseSign> joinPKCS7Signatures()
         {
-            foreach (SignatureParameters signatureParameters in signatureParameters)
+            foreach (SignatureParameters signatureParameter in signatureParameters)
             {
-                PKCS7Parameters pkcs7Parameters = (PKCS7Parameters)signatureParameters;
+                PKCS7Parameters pkcs7Parameters = (PKCS7Parameters)signatureParameter;
 
                 byte[] decodedBase64SignatureBytes = null;
 
-                if (signatureParameters.getHahsSigned().code == 200)
+                if (signatureParameter.getHahsSigned().code == 200)
                 {
 
                     try
                     {
-                        decodedBase64SignatureBytes = Convert.FromBase64String(signatureParameters.getHahsSigned().data);
+                        decodedBase64SignatureBytes = Convert.FromBase64String(signatureParameter.getHahsSigned().data);
                     }
                     catch (FormatException e)
                     {
@@ -165,8 +165,8 @@ namespace co.com.lorvoro.sign.pkcs7
                 }else
                 {
                     MessageResponse messageResponse = new MessageResponse();
-                    messageResponse.setCodigo(signatureParameters.getHahsSigned().code.ToString());
-                    messageResponse.setMensaje(signatureParameters.getHahsSigned().title+" "+ signatureParameters.getHahsSigned().data);
+                    messageResponse.setCodigo(signatureParameter.getHahsSigned().code.ToString());
+                    messageResponse.setMensaje(signatureParameter.getHahsSigned().title+" "+ signatureParameter.getHahsSigned().data);
                     pkcs7Parameters.Pkcs7ParametersSignature.Message = messageResponse;
                 }
 
@@ -182,12 +182,12 @@ namespace co.com.lorvoro.sign.pkcs7
             List<ProcessResponseSign> processResponseSigns = new List<ProcessResponseSign>();
             ProcessResponseSign processResponseSign;
 
-            foreach (SignatureParameters signatureParameters in signatureParameters)
+            foreach (SignatureParameters signatureParameter in signatureParameters)
             {
                 try
                 {
                     processResponseSign = new ProcessResponseSign();
-                    PKCS7Parameters pkcs7Parameters = (PKCS7Parameters)signatureParameters;
+                    PKCS7Parameters pkcs7Parameters = (PKCS7Parameters)signatureParameter;
 
                     if (pkcs7Parameters.Pkcs7ParametersSignature.Signature == null)
                     {
@@ -204,13 +204,13 @@ namespace co.com.lorvoro.sign.pkcs7
 
                     CmsSignedDataGenerator gen = new CmsSignedDataGenerator();
 
-                    CmsSignedData s = new CmsSignedData(processable, pkcs7Parameters.Pkcs7ParametersSignature.Signature);
+                    CmsSignedData receivedSignedData = new CmsSignedData(processable, pkcs7Parameters.Pkcs7ParametersSignature.Signature);
 
-                    gen.AddCertificates(s.GetCertificates("Collection"));
+                    gen.AddCertificates(receivedSignedData.GetCertificates("Collection"));
 
-                    gen.AddAttributeCertificates(s.GetAttributeCertificates("Collection"));
+                    gen.AddAttributeCertificates(receivedSignedData.GetAttributeCertificates("Collection"));
 
-                    gen.AddSigners(s.GetSignerInfos());
+                    gen.AddSigners(receivedSignedData.GetSignerInfos());
 
                     CmsProcessable _signedContent = null;
 
@@ -260,9 +260,7 @@ namespace co.com.lorvoro.sign.pkcs7
                         continue;
                     }
 
-                    ProcessResponseSign processResponse = new ProcessResponseSign(encoded);
-
-                    processResponseSigns.Add(processResponse);
+                    processResponseSigns.Add(new ProcessResponseSign(encoded));
 
                 }
                 catch (Exception e)
@@ -279,10 +277,10 @@ namespace co.com.lorvoro.sign.pkcs7
         {
             List<ProcessResponseSign> processResponseSigns = new List<ProcessResponseSign>();
 
-            foreach (SignatureParameters signatureParameters in signatureParameters)
+            foreach (SignatureParameters signatureParameter in signatureParameters)
             {
 
-                PKCS7Parameters pkcs7Parameters = (PKCS7Parameters)signatureParameters;
+                PKCS7Parameters pkcs7Parameters = (PKCS7Parameters)signatureParameter;
                 
                 if( pkcs7Parameters.FileNameAndExtension != null && !(pkcs7Parameters.FileNameAndExtension.Equals("")))
                 {
@@ -304,38 +302,38 @@ namespace co.com.lorvoro.sign.pkcs7
 
             ArrayList collect = new ArrayList();
 
-            byte[] message00 = pkcs7Parameters.getBytesToSign();
+            byte[] messageDigest = pkcs7Parameters.getBytesToSign();
 
             try
             {
-                ArrayList then = new ArrayList();
+                ArrayList chain = new ArrayList();
                 //Adicionamos y construimos la cadena de confianza
 
                 if(pkcs7Parameters.getCertificateConf().MapCA == null)
                 {
-                    then = pkcs7Parameters.getCertificateConf().chainCA();
+                    chain = pkcs7Parameters.getCertificateConf().chainCA();
                 }else
                 {
-                    then = pkcs7Parameters.getCertificateConf().chainCAHash(pkcs7Parameters.getCertificateConf().MapCA);
+                    chain = pkcs7Parameters.getCertificateConf().chainCAHash(pkcs7Parameters.getCertificateConf().MapCA);
                 }
                 
                 //If no chain information then build one from explicitly passed certificate
-                if (then.Count == 0)
+                if (chain.Count == 0)
                 {
-                    then.Add(pkcs7Parameters.getCertificateConf().certificateX509);
+                    chain.Add(pkcs7Parameters.getCertificateConf().certificateX509);
                 }
 
-                Org.BouncyCastle.X509.X509Certificate[] c = new Org.BouncyCastle.X509.X509Certificate[then.Count];
+                Org.BouncyCastle.X509.X509Certificate[] bcChain = new Org.BouncyCastle.X509.X509Certificate[chain.Count];
 
-                for (int j = 0; j < then.Count; j++)
+                for (int j = 0; j < chain.Count; j++)
                 {
-                    c[j] = DotNetUtilities.FromX509Certificate((System.Security.Cryptography.X509Certificates.X509Certificate)then[j]);
-                    if (c[j] == null)
+                    bcChain[j] = DotNetUtilities.FromX509Certificate((System.Security.Cryptography.X509Certificates.X509Certificate)chain[j]);
+                    if (bcChain[j] == null)
                     {
                         continue;
                     }
                     {
-                        collect.Add(c[j]);
+                        collect.Add(bcChain[j]);
                     }
                 }
 
@@ -345,36 +343,36 @@ namespace co.com.lorvoro.sign.pkcs7
 
                 CmsSignedDataGenerator signedDataGenerator = new CmsSignedDataGenerator();
 
-                Org.BouncyCastle.Asn1.Cms.Attribute attrMessageDigest = new Org.BouncyCastle.Asn1.Cms.Attribute(CmsAttributes.MessageDigest, new DerSet(new DerOctetString(message00)));
+                Org.BouncyCastle.Asn1.Cms.Attribute attrMessageDigest = new Org.BouncyCastle.Asn1.Cms.Attribute(CmsAttributes.MessageDigest, new DerSet(new DerOctetString(messageDigest)));
 
 
                 Org.BouncyCastle.Asn1.Cms.Attribute attrContentType = new Org.BouncyCastle.Asn1.Cms.Attribute(CmsAttributes.ContentType, new DerSet(CmsObjectIdentifiers.Data));
                 Org.BouncyCastle.Asn1.Cms.Attribute attrSigningTime = new Org.BouncyCastle.Asn1.Cms.Attribute(CmsAttributes.SigningTime, new DerSet(new Org.BouncyCastle.Asn1.Cms.Time(DateTime.UtcNow)));
 
                 ///1.2.840.113556.3.7 or 1.3.6.1.4.1.311.88.2.1 ADFS
-                DerObjectIdentifier noCa = new DerObjectIdentifier("1.3.6.1.4.1.311.88.2.1");
-                DerSet noCaSet = new DerSet(new DerOctetString(System.Text.Encoding.Unicode.GetBytes(pkcs7Parameters.FileNameAndExtension)));
-                Org.BouncyCastle.Asn1.Cms.Attribute attribute = new Org.BouncyCastle.Asn1.Cms.Attribute(noCa, noCaSet);
+                DerObjectIdentifier documentNameOid = new DerObjectIdentifier("1.3.6.1.4.1.311.88.2.1");
+                DerSet documentNameSet = new DerSet(new DerOctetString(System.Text.Encoding.Unicode.GetBytes(pkcs7Parameters.FileNameAndExtension)));
+                Org.BouncyCastle.Asn1.Cms.Attribute attrDocumentName = new Org.BouncyCastle.Asn1.Cms.Attribute(documentNameOid, documentNameSet);
 
 
-                Asn1EncodableVector v = new Asn1EncodableVector();
-                v.Add(attrMessageDigest);
-                v.Add(attrSigningTime);
-                v.Add(attrContentType);
-                v.Add(attribute);
+                Asn1EncodableVector signedAttributes = new Asn1EncodableVector();
+                signedAttributes.Add(attrMessageDigest);
+                signedAttributes.Add(attrSigningTime);
+                signedAttributes.Add(attrContentType);
+                signedAttributes.Add(attrDocumentName);
 
                 signedDataGenerator.AddCertificates(x509Store);
 
-                Org.BouncyCastle.Asn1.Cms.AttributeTable attributeTable = new Org.BouncyCastle.Asn1.Cms.AttributeTable(v);
+                Org.BouncyCastle.Asn1.Cms.AttributeTable attributeTable = new Org.BouncyCastle.Asn1.Cms.AttributeTable(signedAttributes);
 
                 CmsAttributeTableGenerator tableGenerator = new DefaultSignedAttributeTableGenerator(attributeTable);
 
-                signedDataGenerator.AddSigner(DotNetUtilities.GetKeyPair(pkcs7Parameters.getCertificateConf().PrivateKey).Private, DotNetUtilities.FromX509Certificate((System.Security.Cryptography.X509Certificates.X509Certificate)pkcs7Parameters.getCertificateConf().certificateX509),
+                signedDataGenerator.AddSigner(DotNetUtilities.GetKeyPair(pkcs7Parameters.getCertificateConf().PrivateKey).Private, DotNetUtilities.FromX509Certificate(pkcs7Parameters.getCertificateConf().certificateX509),
                                             CmsSignedDataGenerator.DigestSha1, tableGenerator, null);
 
-                CmsSignedData signData = signedDataGenerator.Generate(CmsSignedDataGenerator.Data, null, false);
+                CmsSignedData signedData = signedDataGenerator.Generate(CmsSignedDataGenerator.Data, null, false);
 
-                processResponseSign = new ProcessResponseSign(signData.GetEncoded());
+                processResponseSign = new ProcessResponseSign(signedData.GetEncoded());
             }
             catch (Exception e)
             {
@@ -387,8 +385,6 @@ namespace co.com.lorvoro.sign.pkcs7
 
         private ProcessResponseSign signDataPDF(PKCS7Parameters pkcs7Parameters)
         {
-            ProcessResponseSign processResponseSign;
-
             ArrayList collect = new ArrayList();
 
             byte[] encodedMessage = null;
@@ -450,9 +446,7 @@ namespace co.com.lorvoro.sign.pkcs7
                 return ProcessResponseSign.getBadProcessResponse("S0300", e);
             }
 
-            processResponseSign = new ProcessResponseSign(encodedMessage);
-
-            return processResponseSign;
+            return new ProcessResponseSign(encodedMessage);
         }
 
         public override List<ProcessResponseSign> signStream()
@@ -464,9 +458,9 @@ namespace co.com.lorvoro.sign.pkcs7
         {
             List<ProcessResponseSign> processResponseSigns = new List<ProcessResponseSign>();
 
-            foreach (SignatureParameters signatureParameters in signatureParameters)
+            foreach (SignatureParameters signatureParameter in signatureParameters)
             {
-                PKCS7Parameters pkcs7Parameters = (PKCS7Parameters)signatureParameters;
+                PKCS7Parameters pkcs7Parameters = (PKCS7Parameters)signatureParameter;
 
                 FileStream inFile = pkcs7Parameters.getFileStreamToSign();
 

@@ -31,15 +31,15 @@ namespace co.com.lorvoro.sign.pkcs7
             threadsCompletes = 0;
             threads = new Thread[signatureParameters.Count];
             Console.WriteLine("-- started " + DateTime.Now.ToString("HH:mm:ss tt"));
-            String hashs = "";
+            String hashes = "";
 
             PKCS7SignHash pkcs7 = (PKCS7SignHash)SignFactory.getSigner(SignFactory.PKCS7Hash, signatureParameters);
-            hashs = pkcs7.getHashs();
+            hashes = pkcs7.getHashs();
 
             // The hash string holds entries split by '%', each of which has its hash before the
             // first '$'; the entry at each index is matched to the parameter set at the same
             // index.
-            String[] arrayHashes = hashs.Split('%');
+            String[] arrayHashes = hashes.Split('%');
             foreach (var signParameters in signatureParameters)
             {
                 String hash = arrayHashes[index].Split('$')[0];
@@ -51,18 +51,18 @@ namespace co.com.lorvoro.sign.pkcs7
                 index++;
             }
 
-            bool band = false;
+            bool waiting = false;
 
             // Busy-waits until every thread has bumped the counter, with no timeout, so a thread
             // that never reaches the increment blocks this call forever.
             do
             {
-                band = false;
+                waiting = false;
                 if (threadsCompletes < signatureParameters.Count)
                 {
-                    band = true;
+                    waiting = true;
                 }
-            } while (band);
+            } while (waiting);
 
             Console.WriteLine("-- finish him " + DateTime.Now.ToString("HH:mm:ss tt"));
             return pkcs7.joinPKCS7Signatures();
@@ -100,7 +100,7 @@ namespace co.com.lorvoro.sign.pkcs7
                 String responseFromServer = ms.SendRequest(jsonRequest);
                 Console.WriteLine("\tresponseFromServer\t" + responseFromServer);
 
-                Response response = (Response)JsonConvert.DeserializeObject<Response>(responseFromServer);
+                Response response = JsonConvert.DeserializeObject<Response>(responseFromServer);
                 signParameters.setHahsSigned(response);
             }
             catch (WebException ex)

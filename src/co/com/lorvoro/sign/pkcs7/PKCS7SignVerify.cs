@@ -37,10 +37,10 @@ namespace co.com.lorvoro.sign.pkcs7
             {
                 typeSign = VerifySignFactory.PKCS7DetachedFile;
             }
-            VerifySign verifyPKCS7 = null;
+            VerifySign verifier = null;
             try
             {
-                verifyPKCS7 = VerifySignFactory.GetVerifier(typeSign, signParameters);
+                verifier = VerifySignFactory.GetVerifier(typeSign, signParameters);
             }
             catch (VerifyCertificatesInitException ex)
             {
@@ -52,7 +52,7 @@ namespace co.com.lorvoro.sign.pkcs7
                 return respuesta;
             }
             // The true argument is passed straight to verifyDocument.
-            ProcessResponseVerify responseVerify = verifyPKCS7.verifyDocument(true);
+            ProcessResponseVerify responseVerify = verifier.verifyDocument(true);
             if (!responseVerify.isExito())
             {
                 respuesta.AddRange(responseVerify.getMessageResponse());
@@ -79,10 +79,10 @@ namespace co.com.lorvoro.sign.pkcs7
             {
                 typeSign = VerifySignFactory.PKCS7DetachedFile;
             }
-            VerifySign verifyPKCS7 = null;
+            VerifySign verifier = null;
             try
             {
-                verifyPKCS7 = VerifySignFactory.GetVerifier(typeSign, signParameters);
+                verifier = VerifySignFactory.GetVerifier(typeSign, signParameters);
             }
             catch (VerifyCertificatesInitException ex)
             {
@@ -93,7 +93,7 @@ namespace co.com.lorvoro.sign.pkcs7
                 respuesta.Add(messageResponse);
                 return respuesta;
             }
-            ProcessResponseVerify responseVerify = verifyPKCS7.verifyDocument(true);
+            ProcessResponseVerify responseVerify = verifier.verifyDocument(true);
             if (!responseVerify.isExito())
             {
                 respuesta.AddRange(responseVerify.getMessageResponse());
