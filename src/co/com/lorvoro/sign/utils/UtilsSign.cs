@@ -164,12 +164,11 @@ namespace co.com.lorvoro.sign.utils
 
             XmlSerializer serializer = new XmlSerializer(typeof(ElectronicSignatureBiometricData));
             MemoryStream memoryStream = new MemoryStream();
-            StreamWriter w = new StreamWriter(memoryStream, Encoding.Default);
-            serializer.Serialize(w, electronicSignature);
-            w.Flush();
+            StreamWriter writer = new StreamWriter(memoryStream, Encoding.Default);
+            serializer.Serialize(writer, electronicSignature);
+            writer.Flush();
 
-            byte[] informacion = memoryStream.ToArray();
-            return informacion;
+            return memoryStream.ToArray();
         }
 
         /**
@@ -190,9 +189,9 @@ namespace co.com.lorvoro.sign.utils
 
             XmlSerializer serializer = new XmlSerializer(typeof(ElectronicSignatureMetaData));
             MemoryStream memoryStream = new MemoryStream();
-            StreamWriter w = new StreamWriter(memoryStream, Encoding.Default);
-            serializer.Serialize(w, electronicSignature);
-            w.Flush();
+            StreamWriter writer = new StreamWriter(memoryStream, Encoding.Default);
+            serializer.Serialize(writer, electronicSignature);
+            writer.Flush();
 
             return memoryStream.ToArray();
         }
@@ -368,15 +367,14 @@ namespace co.com.lorvoro.sign.utils
         }
 
         /// <summary>
-        /// Hashes the UTF-8 bytes of the string; despite the variable name, the encoding is UTF-8
-        /// and not ASCII.
+        /// Hashes the UTF-8 bytes of the string.
         /// </summary>
         public static byte[] sha1Hash(string value)
         {
 
             byte[] hash;
-            var ASCIIEncoding = new UTF8Encoding();
-            hash = ASCIIEncoding.GetBytes(value);
+            var utf8 = new UTF8Encoding();
+            hash = utf8.GetBytes(value);
 
 
             SHA1 sha1 = new SHA1CryptoServiceProvider();
@@ -408,10 +406,10 @@ namespace co.com.lorvoro.sign.utils
         public static Byte[] sha256Hash(string value)
         {
 
-            using (SHA256 sha256Hash = SHA256.Create())
+            using (SHA256 sha256 = SHA256.Create())
             {
-                UTF8Encoding ASCIIEncoding = new UTF8Encoding();
-                byte[] bytes = sha256Hash.ComputeHash(ASCIIEncoding.GetBytes(value));
+                UTF8Encoding utf8 = new UTF8Encoding();
+                byte[] bytes = sha256.ComputeHash(utf8.GetBytes(value));
 
                 StringBuilder builder = new StringBuilder();
 

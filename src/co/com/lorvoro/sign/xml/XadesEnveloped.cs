@@ -45,18 +45,18 @@ namespace co.com.lorvoro.sign.xml
                 {
                     // Fresh parameters are built per document so that SigningDate reflects the
                     // moment that document is signed.
-                    SignatureParametersXML signatureParameters  = ObtenerParametrosFirma();
-                    signatureParameters.SignaturePackaging = SignaturePackaging.ENVELOPED;
+                    SignatureParametersXML xadesParameters  = ObtenerParametrosFirma();
+                    xadesParameters.SignaturePackaging = SignaturePackaging.ENVELOPED;
 
                     // The Signer is disposed as soon as Sign returns; it is needed only for the
                     // signing call, not for the timestamp upgrade.
                     using (var certificadoFirma = new Signer(param.certificateConf.certificateX509))
                     {
-                        signatureParameters.Signer = certificadoFirma; 
+                        xadesParameters.Signer = certificadoFirma; 
 
                         using (var factura = new MemoryStream(param.getBytesToSign()))
                         {
-                            _signatureDocument = _xadesService.Sign(factura, signatureParameters);
+                            _signatureDocument = _xadesService.Sign(factura, xadesParameters);
                         }
                     }
 
@@ -91,11 +91,11 @@ namespace co.com.lorvoro.sign.xml
                         {
                             // An authentication that is neither type throws InvalidCastException
                             // here and is reported under the generic S0300 code.
-                            TSAUserPassAuthentication autheticated = (TSAUserPassAuthentication)param.TsaProperties.Authentication;
+                            TSAUserPassAuthentication userPassAuthentication = (TSAUserPassAuthentication)param.TsaProperties.Authentication;
 
                             UpgradeParameters upgradeParameters = new UpgradeParameters();
                             upgradeParameters.TimeStampClient = new FirmaXadesNet.Clients.TimeStampClient(
-                                param.TsaProperties.Url, autheticated.Username, autheticated.Password);
+                                param.TsaProperties.Url, userPassAuthentication.Username, userPassAuthentication.Password);
 
                             XadesUpgraderService mejoraServicio = new XadesUpgraderService();
                             mejoraServicio.Upgrade(_signatureDocument, 
@@ -138,8 +138,7 @@ namespace co.com.lorvoro.sign.xml
         /// The signature uses RSA with SHA-256, and the signing date is the local time.
         /// </summary>
         private SignatureParametersXML ObtenerParametrosFirma() {
-            SignatureParametersXML xmlParameter = new SignatureParametersXML() { SignatureMethod = SignatureMethod.RSAwithSHA256, SigningDate = DateTime.Now };
-            return xmlParameter;
+            return new SignatureParametersXML() { SignatureMethod = SignatureMethod.RSAwithSHA256, SigningDate = DateTime.Now };
         }
 
         public override List<ProcessResponseSign> signStream()

@@ -63,14 +63,14 @@ namespace co.com.lorvoro.sign.xml
                     /**************************************************************************/
                     /****** REFERENCIAS CONTENIDOS A FIRMAR *********/
 
-                    foreach (String i in param.tagsToSign)
+                    foreach (String tag in param.tagsToSign)
                     {
 
                         // Referencia dentro del Xml que se va firmar
                         Reference reference = new Reference();
                         // "" signs the whole document, and "x" signs the element whose Id is x.
                         // With several tags, one reference is created per tag.
-                        reference.Uri = (i.Equals("")) ? "" : "#" + i;
+                        reference.Uri = (tag.Equals("")) ? "" : "#" + tag;
 
                         // Transform reference que se agrega a la referenca generada
                         XmlDsigEnvelopedSignatureTransform transform = new XmlDsigEnvelopedSignatureTransform();
@@ -113,7 +113,7 @@ namespace co.com.lorvoro.sign.xml
                     // verifier's messages.
                     if (param.isVerifyDocument())
                     {
-                        List<MessageResponse> messageResponse = XmlVerify.verifyEnveloped(signResult, (RevocationVerify)param.getRevocationVerify());
+                        List<MessageResponse> messageResponse = XmlVerify.verifyEnveloped(signResult, param.getRevocationVerify());
                         if (messageResponse.Count > 0)
                         {
                             ProcessResponseSign badVerify = new ProcessResponseSign();

@@ -40,21 +40,21 @@ namespace co.com.lorvoro.sign.xml
         public override List<ProcessResponseSign> signData()
         {
             List<ProcessResponseSign> lResult = new List<ProcessResponseSign>();
-            XmlParameters signatureParameters;
+            XmlParameters xmlParameters;
             foreach (SignatureParameters param in this.signatureParameters)
             {
-                signatureParameters = (XmlParameters)param;
+                xmlParameters = (XmlParameters)param;
                 try
                 {
                     // messageToSign is a field, so concurrent calls on the same instance would
                     // overwrite each other's document.
                     messageToSign = new XmlDocument();
-                    messageToSign.Load(new MemoryStream(signatureParameters.getBytesToSign()));
+                    messageToSign.Load(new MemoryStream(xmlParameters.getBytesToSign()));
 
                     // Create a SignedXml object.
                     signature = new SignedXml(messageToSign);
 
-                    signature.SigningKey = signatureParameters.certificateConf.certificateX509.PrivateKey;
+                    signature.SigningKey = xmlParameters.certificateConf.certificateX509.PrivateKey;
 
                     // Add data object to document.
                     if (messageToSign.FirstChild is XmlDeclaration)
@@ -66,7 +66,7 @@ namespace co.com.lorvoro.sign.xml
                     dataObject.Data = messageToSign.ChildNodes;
                     // Only tagsToSign[0] is used. An empty array throws IndexOutOfRangeException,
                     // and null throws NullReferenceException; both are reported as S0300.
-                    dataObject.Id = (signatureParameters.tagsToSign[0].Equals("")) ? "Object" : signatureParameters.tagsToSign[0];
+                    dataObject.Id = (xmlParameters.tagsToSign[0].Equals("")) ? "Object" : xmlParameters.tagsToSign[0];
                     signature.AddObject(dataObject);
 
                     Reference reference = new Reference();
@@ -77,8 +77,8 @@ namespace co.com.lorvoro.sign.xml
 
                     KeyInfo keyInfo = new KeyInfo();
 
-                    keyInfo.AddClause(new RSAKeyValue((RSA)signatureParameters.certificateConf.certificateX509.PrivateKey));
-                    keyInfo.AddClause(new KeyInfoX509Data(signatureParameters.certificateConf.certificateX509));
+                    keyInfo.AddClause(new RSAKeyValue((RSA)xmlParameters.certificateConf.certificateX509.PrivateKey));
+                    keyInfo.AddClause(new KeyInfoX509Data(xmlParameters.certificateConf.certificateX509));
 
                     signature.KeyInfo = keyInfo;
 
@@ -92,7 +92,7 @@ namespace co.com.lorvoro.sign.xml
                     XmlDeclaration documentDeclaration = xmlSignedFinalPrepared.CreateXmlDeclaration("1.0", null, null);
                     // The declaration's encoding comes from XmlEncodingDeclaration, and the bytes
                     // below use it, or UTF-8 when it names none.
-                    documentDeclaration.Encoding = signatureParameters.XmlEncodingDeclaration;
+                    documentDeclaration.Encoding = xmlParameters.XmlEncodingDeclaration;
                     xmlSignedFinalPrepared.PrependChild(documentDeclaration);
 
                     byte[] signResult = Encoding.GetEncoding(documentDeclaration.Encoding != "" ? documentDeclaration.Encoding : "utf-8").GetBytes(xmlSignedFinalPrepared.OuterXml);

@@ -55,10 +55,10 @@ namespace co.com.lorvoro.sign.xml
         /// </summary>
         public static bool isAGoodXml(byte[] bytesXml)
         {
-            XmlDocument x = new XmlDocument();
+            XmlDocument document = new XmlDocument();
             try
             {
-                x.Load(new System.IO.MemoryStream(bytesXml));
+                document.Load(new System.IO.MemoryStream(bytesXml));
             }
             catch (Exception)
             {

@@ -49,11 +49,11 @@ namespace co.com.lorvoro.sign.xml
 
             // Other exceptions thrown by verifyDocument are not caught here and reach the caller's
             // catch blocks.
-            ProcessResponseVerify pdfVerify = verifier.verifyDocument(true);
+            ProcessResponseVerify verifyResponse = verifier.verifyDocument(true);
 
-            if (!pdfVerify.isExito())
+            if (!verifyResponse.isExito())
             {
-                lMessage.AddRange(pdfVerify.getMessageResponse());
+                lMessage.AddRange(verifyResponse.getMessageResponse());
             }
 
             return lMessage;

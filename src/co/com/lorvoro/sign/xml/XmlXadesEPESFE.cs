@@ -67,7 +67,7 @@ namespace co.com.lorvoro.sign.xml
                     /**************************************************************************/
                     /****** REFERENCIAS CONTENIDOS A FIRMAR *********/
 
-                    foreach (String i in param.tagsToSign)
+                    foreach (String tag in param.tagsToSign)
                     {
 
                         // Referencia dentro del Xml que se va firmar
@@ -75,7 +75,7 @@ namespace co.com.lorvoro.sign.xml
                         // An empty tag gives Uri "", which references the whole document; any
                         // other tag references the element whose Id matches, for example
                         // "comprobante" becomes "#comprobante".
-                        reference.Uri = (i.Equals("")) ? "" : "#" + i;
+                        reference.Uri = (tag.Equals("")) ? "" : "#" + tag;
 
                         // Transform reference que se agrega a la referenca generada
                         XmlDsigEnvelopedSignatureTransform transform = new XmlDsigEnvelopedSignatureTransform();
@@ -116,7 +116,7 @@ namespace co.com.lorvoro.sign.xml
                     if (param.isVerifyDocument())
                     {
 
-                        List<MessageResponse> messageResponse = XmlVerify.verifyEnveloped(signResult, (RevocationVerify)param.getRevocationVerify());
+                        List<MessageResponse> messageResponse = XmlVerify.verifyEnveloped(signResult, param.getRevocationVerify());
                         // A non-empty message list means the verification failed; the signed bytes
                         // are then dropped and only the messages are returned.
                         if (messageResponse.Count > 0)
