@@ -45,14 +45,14 @@ namespace co.com.lorvoro.sign.pdf
 			// certificate; the constructor throws for a file that is not a readable certificate.
 			string[] certs =  Directory.GetFiles(tsaCertificates, "*.c*");
 			
-			List<Org.BouncyCastle.X509.X509Certificate> nuevodosC = new List<Org.BouncyCastle.X509.X509Certificate>();
+			List<Org.BouncyCastle.X509.X509Certificate> bcTsaCertificates = new List<Org.BouncyCastle.X509.X509Certificate>();
 			X509Certificate cer;
 			foreach (string source in certs)
 			{
 				cer = new X509Certificate(source);
 				// AddVerification takes BouncyCastle certificates, so each .NET certificate is
 				// converted first.
-				nuevodosC.Add(Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(cer));
+				bcTsaCertificates.Add(Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(cer));
 			}
 			
 			ProcessResponseSign processResponse = new ProcessResponseSign();
@@ -116,16 +116,16 @@ namespace co.com.lorvoro.sign.pdf
 
 			MemoryStream osLTV = new MemoryStream();
 
-			PdfReader readersLTV = null;
+			PdfReader readerLTV = null;
 			// Reopened from the timestamped bytes, with the same password, again in append mode,
 			// to add the validation data as a second incremental update.
-			readersLTV = passwordPDF != null ? new PdfReader(document, new ASCIIEncoding().GetBytes(passwordPDF)) : new PdfReader(document);
+			readerLTV = passwordPDF != null ? new PdfReader(document, new ASCIIEncoding().GetBytes(passwordPDF)) : new PdfReader(document);
 
-			PdfStamper stampersLTV = null;
-			stampersLTV = new PdfStamper(readersLTV, osLTV, '\x0000', true);
+			PdfStamper stamperLTV = null;
+			stamperLTV = new PdfStamper(readerLTV, osLTV, '\x0000', true);
 				
-			LtvVerification v = stampersLTV.LtvVerification;
-			AcroFields fields = stampersLTV.AcroFields;
+			LtvVerification v = stamperLTV.LtvVerification;
+			AcroFields fields = stamperLTV.AcroFields;
 			
 			foreach (string name in fields.GetSignatureNames())
 			{
@@ -155,7 +155,7 @@ namespace co.com.lorvoro.sign.pdf
 				{
 					// ocspCache is passed by ref and shared by every signature in the loop; the
 					// first signature that throws ends the method with S0715.
-					validate = v.AddVerification(name, nuevodosC, ocsp, offline, LtvVerification.CertificateOption.WHOLE_CHAIN, levelvalid, LtvVerification.CertificateInclusion.YES, ref ocspCache);
+					validate = v.AddVerification(name, bcTsaCertificates, ocsp, offline, LtvVerification.CertificateOption.WHOLE_CHAIN, levelvalid, LtvVerification.CertificateInclusion.YES, ref ocspCache);
 				}
 				catch (Exception ex)
 				{
@@ -179,7 +179,7 @@ namespace co.com.lorvoro.sign.pdf
 					
 			// Close writes the incremental update into osLTV, so it must come before the bytes are
 			// taken.
-			stampersLTV.Close();
+			stamperLTV.Close();
 			
 			byte[] osLTVBytes = null;
 			try
@@ -210,13 +210,13 @@ namespace co.com.lorvoro.sign.pdf
 			
 			string[] certs =  Directory.GetFiles(tsaCertificates, "*.c*");
 
-				List<Org.BouncyCastle.X509.X509Certificate> nuevodosC = new List<Org.BouncyCastle.X509.X509Certificate>();
+				List<Org.BouncyCastle.X509.X509Certificate> bcTsaCertificates = new List<Org.BouncyCastle.X509.X509Certificate>();
 			X509Certificate cer;
 			foreach (string source in certs)
 			{
 				cer = new X509Certificate(source);
 				//Creo el certificado BouncyCastle
-				nuevodosC.Add(Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(cer));
+				bcTsaCertificates.Add(Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(cer));
 			}
 			
 			ProcessResponseSign processResponse = new ProcessResponseSign();
@@ -283,7 +283,7 @@ namespace co.com.lorvoro.sign.pdf
 				
 				try
 				{
-					validate = v.AddVerification(name, nuevodosC, ocsp, offline, LtvVerification.CertificateOption.WHOLE_CHAIN, levelvalid, LtvVerification.CertificateInclusion.YES, ref ocspCache);
+					validate = v.AddVerification(name, bcTsaCertificates, ocsp, offline, LtvVerification.CertificateOption.WHOLE_CHAIN, levelvalid, LtvVerification.CertificateInclusion.YES, ref ocspCache);
 				}
 				catch (Exception ex)
 				{
@@ -447,9 +447,9 @@ namespace co.com.lorvoro.sign.pdf
 			
 			tsa.setBytesToStamp(bytesToStamp, true);
 			
-			TimeStampObject tsapply = new TimeStampObject(tsa);
+			TimeStampObject timeStampObject = new TimeStampObject(tsa);
 			
-			ResponseTimeStamp respTSR = tsapply.stampObject();
+			ResponseTimeStamp respTSR = timeStampObject.stampObject();
 
 			byte[] tsToken = respTSR.getResponseTSR().TSRStampToken;
 			if (contentEstimated + 2 < tsToken.Length)

@@ -28,8 +28,7 @@ namespace co.com.lorvoro.sign.pdf
 		/// </summary>
 		public void GetSignatureDictionary(PdfDictionary sig)
         {
-			PdfName pn = new PdfName(name); 
-			sig.Put(pn, new PdfString(this.xml));
+			sig.Put(new PdfName(name), new PdfString(this.xml));
 		}
 	}
 }

@@ -34,14 +34,12 @@ namespace co.com.lorvoro.sign.pdf
             threadsCompletes = 0;
             threads = new Thread[signatureParameters.Count];
             Console.WriteLine("-- started " + DateTime.Now.ToString("HH:mm:ss tt"));
-            string hashs = "";
             PdfSign sign = (PdfSign)SignFactory.getSigner(SignFactory.PDF, signatureParameters);
-            hashs = sign.getHashs();
-            String[] DIF = hashs.Split('%');
+            String[] hashes = sign.getHashs().Split('%');
             foreach (SignatureParameters signParameters in signatureParameters)
             {
                 var index = i;
-                threads[i] = new Thread(() => ProcessSign(signParameters, DIF[index]));
+                threads[i] = new Thread(() => ProcessSign(signParameters, hashes[index]));
                 threads[i].IsBackground = true;
                 threads[i].Start();
                 i++;

@@ -276,19 +276,19 @@ namespace co.com.lorvoro.sign.pdf
         /// <returns> bool donde si es true es un PDF</returns>
         public static bool isAGoodPdf(byte[] PDF)
         {
-            bool yesOrNot = false;
+            bool isPdf = false;
             try
             {
 
                 PdfReader reader = new PdfReader(PDF);
                 reader.Close();
-                yesOrNot = true;
+                isPdf = true;
             }
             catch (IOException ioe)
             {
-                return yesOrNot;
+                return isPdf;
             }
-            return yesOrNot;
+            return isPdf;
         }
 
         /// <summary>
@@ -298,19 +298,19 @@ namespace co.com.lorvoro.sign.pdf
         /// <returns>bool donde si es true es un PDF</returns>
         public static bool isAGoodPdfCypher(byte[] PDF, String password)
         {
-            bool yesOrNot = false;
+            bool isPdf = false;
             try
             {
                 ASCIIEncoding enc = new ASCIIEncoding();
                 PdfReader reader = new PdfReader(PDF, enc.GetBytes(password));
                 reader.Close();
-                yesOrNot = true;
+                isPdf = true;
             }
             catch (IOException ioe)
             {
-                return yesOrNot;
+                return isPdf;
             }
-            return yesOrNot;
+            return isPdf;
         }
 
         public virtual String SignFielName

@@ -127,19 +127,19 @@ namespace co.com.lorvoro.sign.pdf
 
 
                 PdfDictionary biometricMetadataDict = new PdfDictionary();
-                int biometricMetadataNumer = 1;
+                int biometricMetadataNumber = 1;
 
                 foreach (var bmt in pdfParameters.getBiometricData())
                 {
-                    biometricMetadataDict.Put(new PdfName("BiometricData" + biometricMetadataNumer), new PdfString(bmt));
-                    biometricMetadataNumer++;
+                    biometricMetadataDict.Put(new PdfName("BiometricData" + biometricMetadataNumber), new PdfString(bmt));
+                    biometricMetadataNumber++;
                 }
 
-                biometricMetadataNumer = 1;
+                biometricMetadataNumber = 1;
                 foreach (var mtd in pdfParameters.getMetadata())
                 {
-                    biometricMetadataDict.Put(new PdfName("Metadata" + biometricMetadataNumer), new PdfString(mtd));
-                    biometricMetadataNumer++;
+                    biometricMetadataDict.Put(new PdfName("Metadata" + biometricMetadataNumber), new PdfString(mtd));
+                    biometricMetadataNumber++;
                 }
                 if (biometricMetadataDict.Keys.Count > 0)
                     pdfSignature.Put(new PdfName("ElectronicSignatureLorvoro"), biometricMetadataDict);
@@ -314,9 +314,9 @@ namespace co.com.lorvoro.sign.pdf
                     {
                         processResponse.setExito(false);
                         processResponse.Id = pdfParameters.Id;
-                        foreach (MessageResponse var in messageResponses)
+                        foreach (MessageResponse verifyMessage in messageResponses)
                         {
-                            processResponse.getMessageResponse().AddLast(var);
+                            processResponse.getMessageResponse().AddLast(verifyMessage);
                         }
                         responses.Add(processResponse);
                         continue;
@@ -339,11 +339,11 @@ namespace co.com.lorvoro.sign.pdf
                             responses.Add(ProcessResponseSign.getBadProcessResponse("S0706", e));
                             continue;
                         }
-                        ArrayList ar = new ArrayList();
+                        ArrayList newSigners = new ArrayList();
                         bool hasError = false;
-                        foreach (SignerInformation its in signedData.GetSignerInfos().GetSigners())
+                        foreach (SignerInformation signerInfo in signedData.GetSignerInfos().GetSigners())
                         {
-                            byte[] hashSign = its.GetSignature();
+                            byte[] hashSign = signerInfo.GetSignature();
                             ResponseTimeStamp responseTimeStamp = null;
                             try
                             {
@@ -382,19 +382,19 @@ namespace co.com.lorvoro.sign.pdf
                                 break;
                             }
 
-                           Hashtable unatr = new Hashtable();
-                            DerSet marker = new DerSet(tstObject);
-                            Org.BouncyCastle.Asn1.Cms.Attribute attr = new Org.BouncyCastle.Asn1.Cms.Attribute(new DerObjectIdentifier(ID_TIME_STAMP_TOKEN), marker);
-                            unatr.Add(ID_TIME_STAMP_TOKEN, attr);
+                           Hashtable unsignedAttributes = new Hashtable();
+                            DerSet tstAttributeValues = new DerSet(tstObject);
+                            Org.BouncyCastle.Asn1.Cms.Attribute attr = new Org.BouncyCastle.Asn1.Cms.Attribute(new DerObjectIdentifier(ID_TIME_STAMP_TOKEN), tstAttributeValues);
+                            unsignedAttributes.Add(ID_TIME_STAMP_TOKEN, attr);
                             
-                            AttributeTable tableAttribute = new AttributeTable(unatr);
-                            ar.Add(SignerInformation.ReplaceUnsignedAttributes(its, tableAttribute));
+                            AttributeTable tableAttribute = new AttributeTable(unsignedAttributes);
+                            newSigners.Add(SignerInformation.ReplaceUnsignedAttributes(signerInfo, tableAttribute));
                         }
                         if(hasError)
                         {
                             continue;
                         }
-                        SignerInformationStore signerStore = new SignerInformationStore(ar);
+                        SignerInformationStore signerStore = new SignerInformationStore(newSigners);
                         CmsSignedData newSignature = CmsSignedData.ReplaceSigners(signedData, signerStore);
                         try
                         {

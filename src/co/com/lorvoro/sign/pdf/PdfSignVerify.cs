@@ -15,7 +15,7 @@ namespace co.com.lorvoro.sign.pdf
     [Serializable]
     public class PdfSignVerify
     {
-        public static List<MessageResponse> verifyPDF(byte[] signature, PdfSignatureAppearance sapy, RevocationVerify revocation, bool isCypher, string passwordOwner)
+        public static List<MessageResponse> verifyPDF(byte[] signature, PdfSignatureAppearance sap, RevocationVerify revocation, bool isCypher, string passwordOwner)
         {
             List<MessageResponse> messages = new List<MessageResponse>();
 
@@ -25,7 +25,7 @@ namespace co.com.lorvoro.sign.pdf
             MemoryStream os;
             try
             {
-                os = sapy.CloseClone(dic);
+                os = sap.CloseClone(dic);
             }
             catch (IOException e)
             {
@@ -45,10 +45,10 @@ namespace co.com.lorvoro.sign.pdf
                 messages.Add(message);
                 return messages;
             }
-            byte[] sign = null;
+            byte[] signedDocument = null;
             try
             {
-                sign = os.ToArray();
+                signedDocument = os.ToArray();
             }
             catch (IOException e)
             {
@@ -61,7 +61,7 @@ namespace co.com.lorvoro.sign.pdf
             }
 
             SignParameters signParameters = new SignParameters();
-            signParameters.DocumentSigned = sign;
+            signParameters.DocumentSigned = signedDocument;
 
             if (isCypher)
             {
@@ -70,13 +70,11 @@ namespace co.com.lorvoro.sign.pdf
 
             signParameters.RevocationValidation = revocation;
 
-            string type = VerifySignFactory.PDFFile;
-
             VerifySign verifier = null;
 
             try
             {
-                verifier = VerifySignFactory.GetVerifier(type, signParameters);
+                verifier = VerifySignFactory.GetVerifier(VerifySignFactory.PDFFile, signParameters);
             }
             catch (VerifyCertificatesInitException e)
             {
