@@ -23,8 +23,8 @@ namespace co.com.lorvoro.sign.pdf
         /// </summary>
         private static String p12Certificate;
         private static String certificatePassword;
-        private static String TSp12Certificate;
-        private static String TScertificatePassword;
+        private static String tsaUser;
+        private static String tsaUserPassword;
         private static String pdf2SignPath;
         private static String pdf2SignImagePath;
         private static String pdf2StampPath;
@@ -74,16 +74,16 @@ namespace co.com.lorvoro.sign.pdf
             {
                 // The keystore configuration is built with no certificate because stampData adds a
                 // document timestamp instead of a signature.
-                CertificateConfiguration _differentCertificateConfiguration = new CertificateFromKeyStore();
+                CertificateConfiguration certificateConfiguration = new CertificateFromKeyStore();
                 RevocationVerify revocationVerify = new RevocationVerify("CRL_ONLY", DateTime.Now, "c:/crl/crl");
 
                 tsa = "http://203.0.113.10:9233";
-                TSp12Certificate = "<TSA_USER>";
-                TScertificatePassword = "<TSA_PASSWORD>";
-                TSAAuthentication _tSAAuth = new TSAUserPassAuthentication(TSp12Certificate, TScertificatePassword);
+                tsaUser = "<TSA_USER>";
+                tsaUserPassword = "<TSA_PASSWORD>";
+                TSAAuthentication tsaAuthentication = new TSAUserPassAuthentication(tsaUser, tsaUserPassword);
 
-                TSAProperties settingsTimeStamp = new TSAProperties(tsa, tsaPolicyOID, hashAlgorithm, _tSAAuth);
-                PdfParameters pdfParameters = new PdfParameters(File.ReadAllBytes(pdf2SignPath), revocationVerify, _differentCertificateConfiguration);
+                TSAProperties settingsTimeStamp = new TSAProperties(tsa, tsaPolicyOID, hashAlgorithm, tsaAuthentication);
+                PdfParameters pdfParameters = new PdfParameters(File.ReadAllBytes(pdf2SignPath), revocationVerify, certificateConfiguration);
                 pdfParameters.TimeStampSettings = settingsTimeStamp;
 
                 string tsaCertificatesPath;
@@ -139,14 +139,14 @@ namespace co.com.lorvoro.sign.pdf
 
             try
             {
-                CertificateConfiguration _differentCertificateConfiguration = new CertificateFromKeyStore();
+                CertificateConfiguration certificateConfiguration = new CertificateFromKeyStore();
                 // Unlike Main2, this one checks revocation with both OCSP and CRL before adding
                 // the validation data.
                 RevocationVerify revocationVerify = new RevocationVerify("OCSP_CRL", DateTime.Now, "c:/crl/crl");
-                TSAAuthentication _tSAAuth = new TSAUserPassAuthentication(TsaUsername, TsaPassword);
+                TSAAuthentication tsaAuthentication = new TSAUserPassAuthentication(TsaUsername, TsaPassword);
 
-                TSAProperties settingsTimeStamp = new TSAProperties(tsa, tsaPolicyOID, hashAlgorithm, _tSAAuth);
-                PdfParameters pdfParameters = new PdfParameters(pdfToStamp, revocationVerify, _differentCertificateConfiguration);
+                TSAProperties settingsTimeStamp = new TSAProperties(tsa, tsaPolicyOID, hashAlgorithm, tsaAuthentication);
+                PdfParameters pdfParameters = new PdfParameters(pdfToStamp, revocationVerify, certificateConfiguration);
                 pdfParameters.TimeStampSettings = settingsTimeStamp;
                 pdfParameters.setLtv(tsaCertificatesPath, settingsTimeStamp, revocationVerify);
 

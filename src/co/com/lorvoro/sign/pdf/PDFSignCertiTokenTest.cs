@@ -82,11 +82,11 @@ namespace co.com.lorvoro.sign.pdf
                 // CRL_ONLY checks revocation against the CRL files under the given local folder at
                 // the current time, so a stale or missing CRL there makes signing fail.
                 RevocationVerify revocationVerifyCertiToken = new RevocationVerify("CRL_ONLY", DateTime.Now, "c:/crl/crl");
-                CertiTokenConfiguration cetiTokenConfiguration = new CertiTokenConfiguration("http://192.168.185.38:38090/sign", "");
+                CertiTokenConfiguration certiTokenConfiguration = new CertiTokenConfiguration("http://192.168.185.38:38090/sign", "");
 
                 // The whole PDF is loaded into memory; a missing input file throws here and ends
                 // up in the catch as a failed assertion.
-                PdfParameters pdfParametersCertiToken = new PdfParameters(File.ReadAllBytes(pdf2SignPath), revocationVerifyCertiToken, certificateConfigurationCertiToken, cetiTokenConfiguration);
+                PdfParameters pdfParametersCertiToken = new PdfParameters(File.ReadAllBytes(pdf2SignPath), revocationVerifyCertiToken, certificateConfigurationCertiToken, certiTokenConfiguration);
                 pdfParametersCertiToken.setInformation(signReason, signLocation);
                 List<SignatureParameters> signatureParameters = new List<SignatureParameters>();
                 signatureParameters.Add(pdfParametersCertiToken);
@@ -137,11 +137,11 @@ namespace co.com.lorvoro.sign.pdf
             {
                 CertificateConfiguration certificateConfigurationCertiToken = new CertificateFromCertiToken("<CERTITOKEN_USER>", "<CERTITOKEN_PASSWORD>", "33762625965577594357411159571113935511", "CN=AC SUBORDINADA DEMO LORVORO S.A, OU=LORVORO S.A. - NIT 830084433 7, O=LORVORO S.A. - SOCIEDAD CAMERAL DE CERTIFICACION DIGITAL, C=CO, ST=DISTRITO CAPITAL, L=BOGOTA, STREET=CALLE 1 N 1-01");
                 RevocationVerify revocationVerifyCertiToken = new RevocationVerify("CRL_ONLY", DateTime.Now, "c:/crl/crl");
-                CertiTokenConfiguration cetiTokenConfiguration = new CertiTokenConfiguration("http://192.168.185.38:38090/sign", "");
+                CertiTokenConfiguration certiTokenConfiguration = new CertiTokenConfiguration("http://192.168.185.38:38090/sign", "");
 
-                PdfParameters pdfParametersCertiToken = new PdfParameters(File.ReadAllBytes(pdf2SignPath), revocationVerifyCertiToken, certificateConfigurationCertiToken, cetiTokenConfiguration);
-                TSAAuthentication _tSAAuth = new TSAUserPassAuthentication("<TSA_USER>", "<TSA_PASSWORD>");
-                TSAProperties settingsTimeStamp = new TSAProperties(tsaURL, tsaPolicyOID, hashAlgorithm, _tSAAuth);
+                PdfParameters pdfParametersCertiToken = new PdfParameters(File.ReadAllBytes(pdf2SignPath), revocationVerifyCertiToken, certificateConfigurationCertiToken, certiTokenConfiguration);
+                TSAAuthentication tsaAuthentication = new TSAUserPassAuthentication("<TSA_USER>", "<TSA_PASSWORD>");
+                TSAProperties settingsTimeStamp = new TSAProperties(tsaURL, tsaPolicyOID, hashAlgorithm, tsaAuthentication);
                 pdfParametersCertiToken.setInformation(signReason, signLocation);
                 // Setting TimeStampSettings makes the signature carry a timestamp from the server
                 // at tsaURL.
@@ -189,11 +189,11 @@ namespace co.com.lorvoro.sign.pdf
             {
                 CertificateConfiguration certificateConfigurationCertiToken = new CertificateFromCertiToken("<CERTITOKEN_USER>", "<CERTITOKEN_PASSWORD>", "33762625965577594357411159571113935511", "CN=AC SUBORDINADA DEMO LORVORO S.A, OU=LORVORO S.A. - NIT 830084433 7, O=LORVORO S.A. - SOCIEDAD CAMERAL DE CERTIFICACION DIGITAL, C=CO, ST=DISTRITO CAPITAL, L=BOGOTA, STREET=CALLE 1 N 1-01");
                 RevocationVerify revocationVerifyCertiToken = new RevocationVerify("CRL_ONLY", DateTime.Now, "c:/crl/crl");
-                CertiTokenConfiguration cetiTokenConfiguration = new CertiTokenConfiguration("http://192.168.185.38:38090/sign", "");
+                CertiTokenConfiguration certiTokenConfiguration = new CertiTokenConfiguration("http://192.168.185.38:38090/sign", "");
 
-                PdfParameters pdfParametersCertiToken = new PdfParameters(File.ReadAllBytes(pdf2SignPath), revocationVerifyCertiToken, certificateConfigurationCertiToken, cetiTokenConfiguration);
-                TSAAuthentication _tSAAuth = new TSAUserPassAuthentication("<TSA_USER>", "<TSA_PASSWORD>");
-                TSAProperties settingsTimeStamp = new TSAProperties(tsaURL, tsaPolicyOID, hashAlgorithm, _tSAAuth);
+                PdfParameters pdfParametersCertiToken = new PdfParameters(File.ReadAllBytes(pdf2SignPath), revocationVerifyCertiToken, certificateConfigurationCertiToken, certiTokenConfiguration);
+                TSAAuthentication tsaAuthentication = new TSAUserPassAuthentication("<TSA_USER>", "<TSA_PASSWORD>");
+                TSAProperties settingsTimeStamp = new TSAProperties(tsaURL, tsaPolicyOID, hashAlgorithm, tsaAuthentication);
                 pdfParametersCertiToken.setInformation(signReason, signLocation);
                 pdfParametersCertiToken.TimeStampSettings = settingsTimeStamp;
                 string tsaCertificatesPath = pathResources + "/TSAs/";

@@ -130,10 +130,10 @@ namespace co.com.lorvoro.sign.pdf
         [SetUp]
         public static void setup()
         {
-            DirectoryInfo info = new DirectoryInfo("../../../");
+            DirectoryInfo projectRoot = new DirectoryInfo("../../../");
             // The leading slash makes a double separator after FullName, which already ends in
             // one; Windows accepts it.
-            pathResources = info.FullName + "/SignDotNet/test/resources";
+            pathResources = projectRoot.FullName + "/SignDotNet/test/resources";
             pdf2SignImagePath = pathResources + "/image/firma_escaneada.png";
 
             signReason = "Aprobación del Documento";
@@ -202,10 +202,10 @@ namespace co.com.lorvoro.sign.pdf
                     }
                     else
                     {
-                        foreach (MessageResponse responseMessages in response.getMessageResponse())
+                        foreach (MessageResponse responseMessage in response.getMessageResponse())
                         {
                             // Any error message fails the test at the first message.
-                            Assert.Fail(responseMessages.getCodigo() + " " + responseMessages.getMensaje());
+                            Assert.Fail(responseMessage.getCodigo() + " " + responseMessage.getMensaje());
                         }
                     }
                 }
@@ -296,9 +296,9 @@ namespace co.com.lorvoro.sign.pdf
                     }
                     else
                     {
-                        foreach (MessageResponse responseMessages in response.getMessageResponse())
+                        foreach (MessageResponse responseMessage in response.getMessageResponse())
                         {
-                            Assert.Fail(responseMessages.getCodigo() + " " + responseMessages.getMensaje());
+                            Assert.Fail(responseMessage.getCodigo() + " " + responseMessage.getMensaje());
                         }
                     }
                 }
@@ -346,9 +346,9 @@ namespace co.com.lorvoro.sign.pdf
                     }
                     else
                     {
-                        foreach (MessageResponse responseMessages in response.getMessageResponse())
+                        foreach (MessageResponse responseMessage in response.getMessageResponse())
                         {
-                            Assert.Fail(responseMessages.getCodigo() + " " + responseMessages.getMensaje());
+                            Assert.Fail(responseMessage.getCodigo() + " " + responseMessage.getMensaje());
                         }
                     }
                 }
@@ -397,9 +397,9 @@ namespace co.com.lorvoro.sign.pdf
                     }
                     else
                     {
-                        foreach (MessageResponse responseMessages in response.getMessageResponse())
+                        foreach (MessageResponse responseMessage in response.getMessageResponse())
                         {
-                            Assert.Fail(responseMessages.getCodigo() + " " + responseMessages.getMensaje());
+                            Assert.Fail(responseMessage.getCodigo() + " " + responseMessage.getMensaje());
                         }
                     }
                 }
@@ -451,9 +451,9 @@ namespace co.com.lorvoro.sign.pdf
                     }
                     else
                     {
-                        foreach (MessageResponse responseMessages in response.getMessageResponse())
+                        foreach (MessageResponse responseMessage in response.getMessageResponse())
                         {
-                            Assert.Fail(responseMessages.getCodigo() + " " + responseMessages.getMensaje());
+                            Assert.Fail(responseMessage.getCodigo() + " " + responseMessage.getMensaje());
                         }
                     }
                 }
@@ -502,11 +502,11 @@ namespace co.com.lorvoro.sign.pdf
                     }
                     else
                     {
-                        foreach (MessageResponse responseMessages in response.getMessageResponse())
+                        foreach (MessageResponse responseMessage in response.getMessageResponse())
                         {
                             // Every error message counts as the expected result; Assert.True(true)
                             // only records the message.
-                            Assert.True(true, responseMessages.getCodigo() + " " + responseMessages.getMensaje());
+                            Assert.True(true, responseMessage.getCodigo() + " " + responseMessage.getMensaje());
                         }
                     }
                 }
@@ -557,9 +557,9 @@ namespace co.com.lorvoro.sign.pdf
                     }
                     else
                     {
-                        foreach (MessageResponse responseMessages in response.getMessageResponse())
+                        foreach (MessageResponse responseMessage in response.getMessageResponse())
                         {
-                            Assert.True(true, responseMessages.getCodigo() + " " + responseMessages.getMensaje());
+                            Assert.True(true, responseMessage.getCodigo() + " " + responseMessage.getMensaje());
                         }
                     }
                 }

@@ -34,10 +34,10 @@ namespace SignDotNet.test.co.com.lorvoro.sign.listCertificate
                 EntityRequest requestData = new EntityRequest(nuip, password);
                 // The first argument is an empty string; the list is fetched from the endpoint
                 // given by the URL.
-                CertiTokenConfiguration certITokenConfiguration = new CertiTokenConfiguration("",
+                CertiTokenConfiguration certiTokenConfiguration = new CertiTokenConfiguration("",
                       "http://certificates.example:38080/certificate/list");
 
-                EntityResponse response = certificateClient.GetListCertificates(requestData, certITokenConfiguration);
+                EntityResponse response = certificateClient.GetListCertificates(requestData, certiTokenConfiguration);
 
                 // Each certificate prints its subject fields and its validity window.
                 foreach (Certificate c in response.Entity.certificates)

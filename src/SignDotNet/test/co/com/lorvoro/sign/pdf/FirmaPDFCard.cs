@@ -23,7 +23,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
             string crlLocation = "c:/crl";
             string pdfWhy = "Aprobación del Documento";
             string pdfWhere = "Bogotá - Colombia - Certicámara S.A.";
-            string pdfResulLocation = "c:\\crl";
+            string pdfResultLocation = "c:\\crl";
             string pdfLocation = "C:\\toto.pdf";
             string pdfResultName = "";
 
@@ -78,7 +78,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                             // The time is zero-padded, so 5 March at 09:07:03 gives "2024-3-5-090703.pdf"
                             // and no two seconds share a name.
                             pdfResultName = DateTime.Now.ToString("yyyy-M-d-HHmmss", System.Globalization.CultureInfo.InvariantCulture) + ".pdf";
-                            File.WriteAllBytes(pdfResulLocation + "\\" + pdfResultName, response.getResultado());
+                            File.WriteAllBytes(pdfResultLocation + "\\" + pdfResultName, response.getResultado());
                         }
                         else
                         {

@@ -36,7 +36,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
         static string pathResources;
         static String contentSignature;
         static String password;
-        static Boolean strench;
+        static Boolean strength;
         static int permissions;
 
         /// <summary>
@@ -63,9 +63,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
             lowerLeftY = 20;
             upperRightX = 340;
             upperRightY = 60;
-            strench = true;
+            strength = true;
             password = "<pdf-password>";
-            // Zero grants no extra permissions to the encrypted output; password and strench are
+            // Zero grants no extra permissions to the encrypted output; password and strength are
             // passed with it to setEncryption.
             permissions = 0;
         }
@@ -89,7 +89,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 
                 PdfParameters parameters = new PdfParameters(File.ReadAllBytes(pdf2SignPath),verification, certificateConfiguration);
 
-                parameters.setEncryption(permissions, password, strench);
+                parameters.setEncryption(permissions, password, strength);
                 parameters.setInformation(signReason, signLocation);
                 parameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath),
                     new Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY),
@@ -146,7 +146,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
 
                 PdfParameters parameters = new PdfParameters(File.ReadAllBytes(pdf2SignPath), verification, certificateConfiguration);
 
-                parameters.setEncryption(permissions, password, strench);
+                parameters.setEncryption(permissions, password, strength);
                 parameters.setInformation(signReason, signLocation);
                 parameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath),
                     new Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY),
@@ -206,7 +206,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
 
                 PdfParameters parameters = new PdfParameters(File.ReadAllBytes(pdf2SignPath), verification, certificateConfiguration);
 
-                parameters.setEncryption(permissions, password, strench);
+                parameters.setEncryption(permissions, password, strength);
                 parameters.setInformation(signReason, signLocation);
                 parameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath),
                     new Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY),
@@ -268,7 +268,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
 
                 PdfParameters parameters = new PdfParameters(File.ReadAllBytes(pdf2SignPath), verification, certificateConfiguration);
 
-                parameters.setEncryption(permissions, password, strench);
+                parameters.setEncryption(permissions, password, strength);
                 parameters.setInformation(signReason, signLocation);
                 parameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath),
                     new Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY),

@@ -46,7 +46,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
         private static String pathResources;
         private static String contentSignature;
         private static String password;
-        private static bool strench;
+        private static bool strength;
         private static int permissions;
         private static String tsaURL;
         private static String tsaPolicyOID;
@@ -78,7 +78,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
             upperRightX = 340;
             upperRightY = 60;
             // Passed as the third argument of setEncryption.
-            strench = true;
+            strength = true;
             password = "<pdf-password>";
             // Passed to setEncryption as the permissions value. Zero sets no permission flags.
             permissions = 0;
@@ -114,7 +114,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 // the same parameters object before it is placed in the list. PdfSign reads them
                 // only when signData runs.
                 pdfSignatureParameters.TimeStampSettings = tsaProperties;
-                pdfSignatureParameters.setEncryption(permissions, password, strench);
+                pdfSignatureParameters.setEncryption(permissions, password, strength);
                 pdfSignatureParameters.setInformation(signReason, signLocation);
                 // The image and signer details are drawn into the rectangle on signPage. The field
                 // name identifies the signature field in the document.
@@ -173,7 +173,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 TSAAuthentication tsaAuthentication = new TSACertAuthentication(File.ReadAllBytes(certificatePathStamp), certificateStampPass);
                 TSAProperties tsaProperties = new TSAProperties(tsaURL, tsaPolicyOID, hashAlgorithm, tsaAuthentication);
                 pdfSignatureParameters.TimeStampSettings = tsaProperties;
-                pdfSignatureParameters.setEncryption(permissions, password, strench);
+                pdfSignatureParameters.setEncryption(permissions, password, strength);
                 pdfSignatureParameters.setInformation(signReason, signLocation);
                 pdfSignatureParameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath), new Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY), signPage, false, contentSignature, certificate.CertificateX509, PdfSignatureAppearance.RenderingMode.NAME_AND_DESCRIPTION);
 
@@ -225,7 +225,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 TSAAuthentication tsaAuthentication = new TSACertAuthentication(File.ReadAllBytes(certificatePathStamp), certificateStampPass);
                 TSAProperties tsaProperties = new TSAProperties(tsaURL, tsaPolicyOID, hashAlgorithm, tsaAuthentication);
                 pdfSignatureParameters.TimeStampSettings = tsaProperties;
-                pdfSignatureParameters.setEncryption(permissions, password, strench);
+                pdfSignatureParameters.setEncryption(permissions, password, strength);
                 pdfSignatureParameters.setInformation(signReason, signLocation);
                 pdfSignatureParameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath), new Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY), signPage, false, contentSignature, certificate.CertificateX509, PdfSignatureAppearance.RenderingMode.NAME_AND_DESCRIPTION);
                 List<SignatureParameters> listParameters = new List<SignatureParameters>();
@@ -277,7 +277,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 TSAAuthentication tsaAuthentication = new TSACertAuthentication(File.ReadAllBytes(certificatePathStamp), certificateStampPass);
                 TSAProperties tsaProperties = new TSAProperties(tsaURL, tsaPolicyOID, hashAlgorithm, tsaAuthentication);
                 pdfSignatureParameters.TimeStampSettings = tsaProperties;
-                pdfSignatureParameters.setEncryption(permissions, password, strench);
+                pdfSignatureParameters.setEncryption(permissions, password, strength);
                 pdfSignatureParameters.setInformation(signReason, signLocation);
                 pdfSignatureParameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath), new Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY), signPage, false, contentSignature, certificate.CertificateX509, PdfSignatureAppearance.RenderingMode.NAME_AND_DESCRIPTION);
                 List<SignatureParameters> listParameters = new List<SignatureParameters>();

@@ -59,11 +59,11 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
 
             // The relative path resolves against the process working directory. The resource
             // folder is found three levels above it.
-            DirectoryInfo d = new DirectoryInfo("../../../");
+            DirectoryInfo projectRoot = new DirectoryInfo("../../../");
             
             // Every resource and output path below is built from this prefix. Moving the working
             // directory moves all of them together.
-            pathResources = d.FullName + "SignDotNet/test/resources";
+            pathResources = projectRoot.FullName + "SignDotNet/test/resources";
             pdf2SignImagePath = pathResources + "/image/firma_escaneada.png";
             signReason = "Aprobación del Documento";
             signLocation = "Bogotá - Colombia - Certicámara S.A.";
@@ -104,7 +104,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
             {
                 CertificateConfiguration certificateConfiguration = new CertificateFromKeyStore(signerCertificate);
                 RevocationVerify revocationVerify = new RevocationVerify(VerifyType.OCSP_CRL, DateTime.Now);
-                List<SignatureParameters> parameterses = new List<SignatureParameters>();
+                List<SignatureParameters> parametersList = new List<SignatureParameters>();
                 // numRep is declared outside the loop because it is reused after the loop to
                 // number the output files.
                 int numRep = 0;
@@ -120,9 +120,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                     // Turns off the check of the input document, so the signing runs without
                     // validating what the PDF already holds.
                     pdfParameters.setVerifyDocument(false);
-                    parameterses.Add(pdfParameters);
+                    parametersList.Add(pdfParameters);
                 }
-                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parameterses);
+                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parametersList);
                 List<ProcessResponseSign> responses = pdfSign.signData();
                 foreach (ProcessResponseSign processResponse in responses)
                 {
@@ -180,9 +180,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 // on page signPage, in DESCRIPTION rendering mode.
                 pdfParameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath), new iTextSharpCert.text.Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY),
                         signPage, false, contentSignature, certificateConfiguration.CertificateX509, PdfSignatureAppearance.RenderingMode.DESCRIPTION);
-                List<SignatureParameters> parameterses = new List<SignatureParameters>();
-                parameterses.Add(pdfParameters);
-                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parameterses);
+                List<SignatureParameters> parametersList = new List<SignatureParameters>();
+                parametersList.Add(pdfParameters);
+                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parametersList);
                 List<ProcessResponseSign> responses = pdfSign.signData();
                 foreach (ProcessResponseSign processResponse in responses)
                 {
@@ -233,9 +233,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 pdfParameters.verifyDocument = false;
                 pdfParameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath), new iTextSharpCert.text.Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY),
                         signPage, false, contentSignature, certificateConfiguration.CertificateX509, PdfSignatureAppearance.RenderingMode.DESCRIPTION);
-                List<SignatureParameters> parameterses = new List<SignatureParameters>();
-                parameterses.Add(pdfParameters);
-                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parameterses);
+                List<SignatureParameters> parametersList = new List<SignatureParameters>();
+                parametersList.Add(pdfParameters);
+                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parametersList);
                 List<ProcessResponseSign> responses = pdfSign.signData();
                 foreach (ProcessResponseSign processResponse in responses)
                 {
@@ -282,9 +282,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 pdfParameters.setInformation(signReason, signLocation);
                 pdfParameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath), new iTextSharpCert.text.Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY),
                         signPage, false, contentSignature, certificateConfiguration.CertificateX509, PdfSignatureAppearance.RenderingMode.DESCRIPTION);
-                List<SignatureParameters> parameterses = new List<SignatureParameters>();
-                parameterses.Add(pdfParameters);
-                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parameterses);
+                List<SignatureParameters> parametersList = new List<SignatureParameters>();
+                parametersList.Add(pdfParameters);
+                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parametersList);
                 List<ProcessResponseSign> responses = pdfSign.signData();
                 foreach (ProcessResponseSign processResponse in responses)
                 {
@@ -331,9 +331,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 pdfParameters.setInformation(signReason, signLocation);
                 pdfParameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath), new iTextSharpCert.text.Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY),
                         signPage, false, contentSignature, certificateConfiguration.CertificateX509, PdfSignatureAppearance.RenderingMode.DESCRIPTION);
-                List<SignatureParameters> parameterses = new List<SignatureParameters>();
-                parameterses.Add(pdfParameters);
-                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parameterses);
+                List<SignatureParameters> parametersList = new List<SignatureParameters>();
+                parametersList.Add(pdfParameters);
+                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parametersList);
                 List<ProcessResponseSign> responses = pdfSign.signData();
                 foreach (ProcessResponseSign processResponse in responses)
                 {
@@ -378,9 +378,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 pdfParameters.setInformation(signReason, signLocation);
                 pdfParameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath), new iTextSharpCert.text.Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY),
                         signPage, false, contentSignature, certificateConfiguration.CertificateX509, PdfSignatureAppearance.RenderingMode.DESCRIPTION);
-                List<SignatureParameters> parameterses = new List<SignatureParameters>();
-                parameterses.Add(pdfParameters);
-                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parameterses);
+                List<SignatureParameters> parametersList = new List<SignatureParameters>();
+                parametersList.Add(pdfParameters);
+                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parametersList);
                 List<ProcessResponseSign> responses = pdfSign.signData();
                 foreach (ProcessResponseSign processResponse in responses)
                 {
@@ -432,9 +432,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                 pdfParameters.setInformation(signReason, signLocation);
                 pdfParameters.setImageSettings(signFieldName, File.ReadAllBytes(pdf2SignImagePath), new iTextSharpCert.text.Rectangle(lowerLeftX, lowerLeftY, upperRightX, upperRightY),
                         signPage, false, contentSignature, certificateConfiguration.CertificateX509, PdfSignatureAppearance.RenderingMode.DESCRIPTION);
-                List<SignatureParameters> parameterses = new List<SignatureParameters>();
-                parameterses.Add(pdfParameters);
-                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parameterses);
+                List<SignatureParameters> parametersList = new List<SignatureParameters>();
+                parametersList.Add(pdfParameters);
+                global::co.com.lorvoro.sign.Sign pdfSign = new PdfSign(parametersList);
                 List<ProcessResponseSign> responses = pdfSign.signData();
                 foreach (ProcessResponseSign processResponse in responses)
                 {

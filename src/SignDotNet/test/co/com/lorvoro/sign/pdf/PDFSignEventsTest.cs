@@ -107,7 +107,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                     PdfParameters pdfParameters = new PdfParameters(File.ReadAllBytes(pdf2SignPath), revocationVerify, certificateConfiguration);
                     // This authentication object is built for each copy but never attached to the
                     // parameters, so no timestamp is requested.
-                    TSAAuthentication _tSAAuth = new TSACertAuthentication(File.ReadAllBytes(p12Certificate), certificatePassword);
+                    TSAAuthentication tsaAuthentication = new TSACertAuthentication(File.ReadAllBytes(p12Certificate), certificatePassword);
                     // The file name only labels each copy in the OnSignFinished and
                     // OnTimestampFinished output.
                     pdfParameters.FileName = i + ".pdf";

@@ -98,7 +98,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
 
         private static string password;
 
-        private static bool strench;
+        private static bool strength;
 
         private static int permissions;
 
@@ -121,8 +121,8 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
         {
             // Going three directories up from the working directory is what makes the resource
             // path line up; running from another folder breaks every file read below.
-            DirectoryInfo info = new DirectoryInfo("../../../");
-            pathResources = info.FullName + "SignDotNet/test/resources";
+            DirectoryInfo projectRoot = new DirectoryInfo("../../../");
+            pathResources = projectRoot.FullName + "SignDotNet/test/resources";
             pdf2SignImagePath = pathResources + "/image/firma_escaneada.png";
 
             signReason = "Aprobación del Documento";
@@ -136,7 +136,7 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
             lowerLeftY = 20;
             upperRightX = 340;
             upperRightY = 60;
-            strench = true;
+            strength = true;
             password = "<test-password>";
             permissions = 0;
             // Timestamp and stamp settings are assigned here but this test never passes them to
@@ -167,9 +167,9 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
 
                 // PersistKeySet keeps the private key in the key store after the certificate
                 // object is released, so repeated runs leave keys behind on the machine.
-                X509Certificate2 pp = new X509Certificate2(File.ReadAllBytes(p12Certificate), certificatePassword, X509KeyStorageFlags.PersistKeySet);
+                X509Certificate2 certificate = new X509Certificate2(File.ReadAllBytes(p12Certificate), certificatePassword, X509KeyStorageFlags.PersistKeySet);
 
-                CertificateConfiguration keyConfiguration = new CertificateFromKeyStore(pp);
+                CertificateConfiguration keyConfiguration = new CertificateFromKeyStore(certificate);
 
                 RevocationVerify revocation = new RevocationVerify("CRL_ONLY", DateTime.Now, "C:/CRL/crl");
 
@@ -244,11 +244,11 @@ namespace SignDotNet.test.co.com.lorvoro.sign.pdf
                     }
                     else
                     {
-                        foreach(MessageResponse responseMessages in response.getMessageResponse())
+                        foreach(MessageResponse responseMessage in response.getMessageResponse())
                         {
                             // A failed signature fails the test with its code and message.
-                            Assert.Fail(responseMessages.getCodigo() + " " + responseMessages.getMensaje());
-                            Console.WriteLine("codigo:" + responseMessages.getCodigo() + " mensaje: " + responseMessages.getMensaje());
+                            Assert.Fail(responseMessage.getCodigo() + " " + responseMessage.getMensaje());
+                            Console.WriteLine("codigo:" + responseMessage.getCodigo() + " mensaje: " + responseMessage.getMensaje());
                         }
                     }
                 }

@@ -36,7 +36,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
         private static String pkcs12PasswordString;
         private static String pkcs12Path2;
         private static String pkcs12Password2;
-        private static String pkcs12Passwor;
+        private static String pkcs12Password;
         private static String alias;
         private static String pkcs12PathRevocado;
         private static String pkcs12PasswordRevocado;
@@ -54,8 +54,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
         private static String crlAccess;
         private static String crlPathDirectory;
 
-        private static bool atthached;
-        private static bool dethached;
+        private static bool attached;
+        private static bool detached;
 
         private static RevocationVerify revocationVerify;
 
@@ -114,8 +114,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
 
             // These two flags are passed as the attached argument of PKCS7Parameters. True embeds
             // the content in the signature and false produces a detached signature.
-            atthached = true;
-            dethached = false;
+            attached = true;
+            detached = false;
         }
 
         /// <summary>
@@ -129,7 +129,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
             
             try
             {
-                List<SignatureParameters> srp = new List<SignatureParameters>();
+                List<SignatureParameters> parametersList = new List<SignatureParameters>();
 
                 global::co.com.lorvoro.sign.certificate.CertificateConfiguration certi = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
 
@@ -138,15 +138,15 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
                    revocationVerify,
                    certi,
                    null,
-                   atthached);
+                   attached);
 
                 ((global::co.com.lorvoro.sign.pkcs7.PKCS7Parameters)pkcs7).FileNameAndExtension = fileToSignName;
 
-                srp.Add(pkcs7);
+                parametersList.Add(pkcs7);
 
                 // The factory picks the signer by format constant. The list may hold several
                 // parameter sets, and signData returns one response per set.
-                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
@@ -190,23 +190,23 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
             setup();
             try
             {
-                List<SignatureParameters> srp = new List<SignatureParameters>();
+                List<SignatureParameters> parametersList = new List<SignatureParameters>();
 
                 global::co.com.lorvoro.sign.certificate.CertificateConfiguration certi2 = new CertificateFromPath(pkcs12Path, pkcs12PasswordString);
 
                 string pathUsed = @"C:\Users\usuario.demo\Documents\Escritorio\Backup\prueba\te.txt";
                 FileStream file = new System.IO.FileStream(pathUsed, System.IO.FileMode.Open);
                 // FileMode.Create truncates any existing .p7z next to the source file.
-                FileStream end = new System.IO.FileStream(pathUsed + ".p7z", System.IO.FileMode.Create);
-                SignatureParameters pkcs7 = new global::co.com.lorvoro.sign.pkcs7.PKCS7Parameters(file, end, revocationVerify, certi2, null, atthached);
+                FileStream destination = new System.IO.FileStream(pathUsed + ".p7z", System.IO.FileMode.Create);
+                SignatureParameters pkcs7 = new global::co.com.lorvoro.sign.pkcs7.PKCS7Parameters(file, destination, revocationVerify, certi2, null, attached);
                 ((global::co.com.lorvoro.sign.pkcs7.PKCS7Parameters)pkcs7).FileNameAndExtension = fileToSignName;
 
                 // Document verification is turned off for this stream-based run.
                 pkcs7.setVerifyDocument(false);
 
-                srp.Add(pkcs7);
+                parametersList.Add(pkcs7);
 
-                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signStream();
 
@@ -251,11 +251,11 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
                 String alias = null; // search for key
                 if (alias == null)
                 {
-                    System.Collections.IEnumerator i = pk12.Aliases.GetEnumerator();
+                    System.Collections.IEnumerator aliases = pk12.Aliases.GetEnumerator();
                     // The result of MoveNext is ignored. With an empty store, Current has no valid
                     // value.
-                    i.MoveNext();
-                    alias = (String)i.Current;
+                    aliases.MoveNext();
+                    alias = (String)aliases.Current;
                 }
 
                 X509CertificateEntry signerCert = pk12.GetCertificate(alias);
@@ -269,15 +269,15 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
                 ArrayList certList = new ArrayList();
                 certList.Add(signerCert.Certificate);
 
-                X509CollectionStoreParameters c1 = new X509CollectionStoreParameters(certList);
+                X509CollectionStoreParameters certStoreParameters = new X509CollectionStoreParameters(certList);
 
-                IX509Store X509Certs1 = X509StoreFactory.Create("CERTIFICATE/COLLECTION", c1);
+                IX509Store certStore = X509StoreFactory.Create("CERTIFICATE/COLLECTION", certStoreParameters);
 
 
-                sGen.AddCertificates(X509Certs1);
+                sGen.AddCertificates(certStore);
 
-                DateTime uno = DateTime.Now;
-                Console.WriteLine("hora inicio "+uno.ToString());
+                DateTime inicio = DateTime.Now;
+                Console.WriteLine("hora inicio "+inicio.ToString());
 
                 CmsProcessable data = new CmsProcessableInputStream(fileBufferedStream);
 
@@ -298,12 +298,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
 
                 file.Close();
 
-                DateTime dos = DateTime.Now;
-                Console.WriteLine("hora final " + dos.ToString());
+                DateTime fin = DateTime.Now;
+                Console.WriteLine("hora final " + fin.ToString());
 
                 // Elapsed time comes from the tick difference. For example, 15,000,000 ticks gives
                 // 00:00:01.5.
-                TimeSpan result = new TimeSpan(dos.Ticks - uno.Ticks);
+                TimeSpan result = new TimeSpan(fin.Ticks - inicio.Ticks);
                 Console.WriteLine("tiempo total " + result.ToString());
 
                 Console.ReadLine();
@@ -345,11 +345,11 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
         /// </summary>
         public static Org.BouncyCastle.X509.X509Certificate Cert
         {
-            get { return aw; }
-            set { aw = value; }
+            get { return cert; }
+            set { cert = value; }
         }
 
-        private static Org.BouncyCastle.X509.X509Certificate aw;
+        private static Org.BouncyCastle.X509.X509Certificate cert;
 
         /// <summary>
         /// Test de firma attached certificado revocado.
@@ -368,15 +368,15 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
                    revocationVerify,
                    certi,
                    null,
-                   atthached);
+                   attached);
 
                 ((global::co.com.lorvoro.sign.pkcs7.PKCS7Parameters)pkcs7).FileNameAndExtension = fileToSignName;
 
-                List<SignatureParameters> srp = new List<SignatureParameters>(){
+                List<SignatureParameters> parametersList = new List<SignatureParameters>(){
                     pkcs7
                 };
 
-                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
@@ -412,14 +412,14 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
                     revocationVerify,
                     certi,
                     null,
-                    atthached);
+                    attached);
 
-                List<SignatureParameters> srp = new List<SignatureParameters>()
+                List<SignatureParameters> parametersList = new List<SignatureParameters>()
                 {
                     pkcs7
                 };
 
-                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
@@ -462,14 +462,14 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
                    revocationVerify,
                    certi,
                    null,
-                   atthached);
+                   attached);
 
-                List<SignatureParameters> srp = new List<SignatureParameters>()
+                List<SignatureParameters> parametersList = new List<SignatureParameters>()
                 {
                     pkcs7
                 };
 
-                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
@@ -509,17 +509,17 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
                    revocationVerify,
                    certi,
                    null,
-                   atthached);
+                   attached);
 
                 
                 ((global::co.com.lorvoro.sign.pkcs7.PKCS7Parameters)pkcs7).FileNameAndExtension = fileToSignName;
 
-                List<SignatureParameters> srp = new List<SignatureParameters>()
+                List<SignatureParameters> parametersList = new List<SignatureParameters>()
                 {
                     pkcs7
                 };
 
-                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
@@ -552,14 +552,14 @@ namespace TestProject1.source.co.com.lorvoro.sign.pkcs7Test
                    revocationVerify,
                    certi,
                    null,
-                   dethached);
+                   detached);
 
-                List<SignatureParameters> srp = new List<SignatureParameters>()
+                List<SignatureParameters> parametersList = new List<SignatureParameters>()
                 {
                     pkcs7
                 };
 
-                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.PKCS7, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 

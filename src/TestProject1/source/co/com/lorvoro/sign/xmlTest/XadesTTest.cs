@@ -41,8 +41,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         public static void setup()
         {
             DirectoryInfo di = new DirectoryInfo("../../../");
-            String dirt=di.FullName;
-            String resources = dirt + "/SignDotNet/test/resources";
+            String resources = di.FullName + "/SignDotNet/test/resources";
             pkcs12Path = resources + "/Certificados/certificadoPJJE_Eventos2016.p12";
             pkcs12Password = "<PKCS12_PASSWORD>";
             fileToSignPath = resources + "/In/";
@@ -75,8 +74,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                 // Policy hash algorithm name passed with the policy OID to TSAProperties.
                 String polHash = "SHA-256";
 
-                CertificateConfiguration certicate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12Password);
-                XmlParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12Password);
+                XmlParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certificate, elements);
                 TSAAuthentication authentication = new TSAUserPassAuthentication(username, password);
                 TSAProperties properties = new TSAProperties(url, polIdentifier, polHash, authentication);
                 // Setting TimeStampSettings is what turns the XADESEnveloped signature into a
@@ -87,8 +86,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                 {
                     signParameters
                 };
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XADESEnveloped, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XADESEnveloped, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
 
                 if (!responseSigner[0].isExito())
                     Assert.IsTrue(responseSigner[0].isExito(), "Mensaje: " + responseSigner[0].getMessageResponse().First.Value.getMensaje() + " Código: " + responseSigner[0].getMessageResponse().First.Value.getCodigo());
@@ -110,12 +109,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         {
             try {
                 CertificateManagement selectCert = new CertificateManagement();
-                CertificateConfiguration certicate = new CertificateFromKeyStore(selectCert.selectCertificate());
-                XmlParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromKeyStore(selectCert.selectCertificate());
+                XmlParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 if (!responseSigner[0].isExito())
                     Assert.IsTrue(responseSigner[0].isExito(), "Mensaje: " + responseSigner[0].getMessageResponse().First.Value.getMensaje() + " Código: " + responseSigner[0].getMessageResponse().First.Value.getCodigo());
                 else

@@ -28,7 +28,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         private static String pkcs12PasswordString;
         private static String pkcs12Path2;
         private static String pkcs12Password2;
-        private static String pkcs12Passwor;
+        private static String pkcs12Password;
         private static String alias;
         private static String pkcs12PathRevocado;
         private static String pkcs12PasswordRevocado;
@@ -46,8 +46,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         private static String cosignedFileAttachedName;
         private static String crlAccess;
         private static String crlPathDirectory;
-        private static bool atthached;
-        private static bool dethached;
+        private static bool attached;
+        private static bool detached;
         private static String uriXml;
 
         private static RevocationVerify revocationVerify;
@@ -99,8 +99,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
             // given.
             revocationVerify = new RevocationVerify("OSCP_ONLY", DateTime.Now, null, null);
 
-            atthached = true;
-            dethached = false;
+            attached = true;
+            detached = false;
             // This is an absolute URI on one machine. The tests pass only where that file exists
             // at this path.
             uriXml = @"file:///C:/Users/usuario.demo/workspace/gitRepositoryNet/SignDotNet/test/resources/In/Archivo.xml";
@@ -123,14 +123,14 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                     uriXml);
 
 
-                List<SignatureParameters> srp = new List<SignatureParameters>(){
+                List<SignatureParameters> parametersList = new List<SignatureParameters>(){
                     xml_detached
                 };
 
 
                 // The XMLDetached factory constant takes the URI in place of loaded data. The
                 // output is saved under a .xml name.
-                Sign signer = SignFactory.getSigner(SignFactory.XMLDetached, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.XMLDetached, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
@@ -168,12 +168,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                     uriXml + "invalida");
 
 
-                List<SignatureParameters> srp = new List<SignatureParameters>(){
+                List<SignatureParameters> parametersList = new List<SignatureParameters>(){
                     xml_detached
                 };
 
 
-                Sign signer = SignFactory.getSigner(SignFactory.XMLDetached, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.XMLDetached, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
@@ -212,12 +212,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                      certi,
                      uriXml);
 
-                List<SignatureParameters> srp = new List<SignatureParameters>()
+                List<SignatureParameters> parametersList = new List<SignatureParameters>()
                 {
                     xml_detached
                 };
 
-                Sign signer = SignFactory.getSigner(SignFactory.XMLDetached, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.XMLDetached, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
@@ -260,13 +260,13 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                       uriXml);
 
 
-                List<SignatureParameters> srp = new List<SignatureParameters>()
+                List<SignatureParameters> parametersList = new List<SignatureParameters>()
                 {
                     xml_detached
                 };
 
 
-                Sign signer = SignFactory.getSigner(SignFactory.XMLDetached, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.XMLDetached, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 
@@ -298,8 +298,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
 
                 global::co.com.lorvoro.sign.certificate.CertificateConfiguration certi = new global::co.com.lorvoro.sign.certificate.CertificateFromKeyStore(cm.selectCertificate());
 
-                // The variable is named pkcs7, but it holds XML detached parameters.
-                SignatureParameters pkcs7 = new XmlDetachedParameters(
+                SignatureParameters xml_detached = new XmlDetachedParameters(
                      revocationVerify,
                      certi,
                      uriXml);
@@ -307,13 +306,13 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
 
 
 
-                List<SignatureParameters> srp = new List<SignatureParameters>()
+                List<SignatureParameters> parametersList = new List<SignatureParameters>()
                 {
-                    pkcs7
+                    xml_detached
                 };
 
 
-                Sign signer = SignFactory.getSigner(SignFactory.XMLDetached, srp);
+                Sign signer = SignFactory.getSigner(SignFactory.XMLDetached, parametersList);
 
                 List<ProcessResponseSign> response_list = signer.signData();
 

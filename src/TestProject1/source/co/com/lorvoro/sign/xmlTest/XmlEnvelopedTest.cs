@@ -30,7 +30,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         private static String pkcs12PasswordString;
         private static String pkcs12Path2;
         private static String pkcs12Password2;
-        private static String pkcs12Passwor;
+        private static String pkcs12Password;
         private static String alias;
         private static String pkcs12PathRevocado;
         private static String pkcs12PasswordRevocado;
@@ -48,8 +48,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         private static String cosignedFileAttachedName;
         private static String crlAccess;
         private static String crlPathDirectory;
-        private static bool atthached;
-        private static bool dethached;
+        private static bool attached;
+        private static bool detached;
         /// <summary>
         /// Shared static array; testXMLEnvelopedIdTagInvalido signs with its own array, so this one
         /// keeps "idTag" whatever order the tests run in.
@@ -69,8 +69,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
             // Resolved against the process working directory, three levels up; running the tests
             // from another directory points every resource path somewhere else.
             DirectoryInfo di = new DirectoryInfo("../../../");
-            String dirt=di.FullName;
-            String resources= dirt + "/SignDotNet/test/resources";
+            String resources= di.FullName + "/SignDotNet/test/resources";
             pkcs12Path = resources + "/Certificados/certificadoUsuario.p12";
             pkcs12PasswordString = "<PKCS12_PASSWORD>";
             pkcs12Path2 = resources + "/Certificados/NUEVO_USUARIO2.p12";
@@ -94,8 +93,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
             revocationVerify = new RevocationVerify("OSCP_ONLY", DateTime.Now, null, null);
             signedFilePath = resources + "/Out/";
             crlPathDirectory = resources + "/CRL";
-            atthached = true;
-            dethached = false;
+            attached = true;
+            detached = false;
             uriXml = "file:///C:/Users/usuario/Documents/Visual Studio 2010/Projects/SignDotNet/TestProjectDotNet/resources/In/Archivo.xml";
         }
 
@@ -108,12 +107,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         public void testXMLEnveloped()
         {
             try {
-                CertificateConfiguration certicate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
-                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath,fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
+                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath,fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 // Asserting isExito() again inside the failing branch always fails, which reports
                 // the signer's message and code as the test failure.
                 if (!responseSigner[0].isExito())
@@ -136,12 +135,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
             {
                 // A local array, not the shared static one, so later tests still sign "idTag".
                 string[] elements = new string[]{"#invalido"};
-                CertificateConfiguration certicate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
-                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
+                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 // If signing unexpectedly succeeds this test fails.
                 if (!responseSigner[0].isExito())
                     Assert.IsTrue(responseSigner[0].getMessageResponse().First.Value.getCodigo().Equals("S0105"));
@@ -164,12 +163,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
             try {
                 // Prefixing the real password guarantees a wrong one without keeping a second
                 // literal.
-                CertificateConfiguration certicate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), "invalida" + pkcs12PasswordString);
-                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), "invalida" + pkcs12PasswordString);
+                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 Assert.IsFalse(responseSigner[0].isExito(), "Se firmó con la clave invalida");
             } catch (Exception e) {
                 // Any other exception type, or a message without "contraseña", fails here with the
@@ -194,12 +193,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                     char c = pkcs12PasswordString[j];
                     securePassword.AppendChar(c);
                 }
-                CertificateConfiguration certicate = new CertificateFromKeyStore(new X509Certificate2(File.ReadAllBytes(pkcs12Path), securePassword));
-                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromKeyStore(new X509Certificate2(File.ReadAllBytes(pkcs12Path), securePassword));
+                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 if (!responseSigner[0].isExito())
                     Assert.IsTrue(responseSigner[0].isExito(), "Mensaje: " + responseSigner[0].getMessageResponse().First.Value.getMensaje() + " Código: " + responseSigner[0].getMessageResponse().First.Value.getCodigo());
                 else
@@ -219,12 +218,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
             try
             {
                 CertificateManagement selectCert = new CertificateManagement();
-                CertificateConfiguration certicate = new CertificateFromKeyStore(selectCert.selectCertificate());
-                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromKeyStore(selectCert.selectCertificate());
+                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloped, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 if (!responseSigner[0].isExito())
                     Assert.IsTrue(responseSigner[0].isExito(), "Mensaje: " + responseSigner[0].getMessageResponse().First.Value.getMensaje() + " Código: " + responseSigner[0].getMessageResponse().First.Value.getCodigo());
                 else

@@ -28,7 +28,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         private static String pkcs12PasswordString;
         private static String pkcs12Path2;
         private static String pkcs12Password2;
-        private static String pkcs12Passwor;
+        private static String pkcs12Password;
         private static String alias;
         private static String pkcs12PathRevocado;
         private static String pkcs12PasswordRevocado;
@@ -46,8 +46,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         private static String cosignedFileAttachedName;
         private static String crlAccess;
         private static String crlPathDirectory;
-        private static bool atthached;
-        private static bool dethached;
+        private static bool attached;
+        private static bool detached;
         /// <summary>
         /// Static and shared across tests; testXMLEnvelopingIdTagInvalido signs with its own array
         /// and leaves this one as it is.
@@ -64,8 +64,7 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         public void setup()
         { 
             DirectoryInfo di = new DirectoryInfo("../../../");
-            String dirt=di.FullName;
-            String resources= dirt + "/SignDotNet/test/resources";
+            String resources= di.FullName + "/SignDotNet/test/resources";
             pkcs12Path = resources + "/Certificados/certificadoUsuario.p12";
             pkcs12PasswordString = "<PKCS12_PASSWORD>";
             pkcs12Path2 = resources + "/Certificados/NUEVO_USUARIO2.p12";
@@ -89,8 +88,8 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
             revocationVerify = new RevocationVerify("OSCP_ONLY", DateTime.Now, null, null);
             signedFilePath = resources + "/Out/";
             crlPathDirectory = resources + "/CRL";
-            atthached = true;
-            dethached = false;
+            attached = true;
+            detached = false;
             uriXml = "file:///C:/Users/usuario/Documents/Visual Studio 2010/Projects/SignDotNet/TestProjectDotNet/resources/In/Archivo.xml";
         }
 
@@ -104,12 +103,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
         public void testXMLEnveloping()
         {
             try {
-                CertificateConfiguration certicate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
-                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath,fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
+                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath,fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 // The repeated isExito() assertion in this branch always fails, carrying the
                 // signer's message and code.
                 if (!responseSigner[0].isExito())
@@ -131,12 +130,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
             {
                 // A local array, not the shared static one, so later tests still sign "idTag".
                 string[] elements = new string[] { "#invalido" };
-                CertificateConfiguration certicate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
-                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), pkcs12PasswordString);
+                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 // A successful signature here fails the test.
                 if (!responseSigner[0].isExito())
                     Assert.IsTrue(responseSigner[0].getMessageResponse().First.Value.getCodigo().Equals("S0105"));
@@ -159,12 +158,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
             try
             {
                 // Prefixing the real password yields a password that is sure to be wrong.
-                CertificateConfiguration certicate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), "invalida" + pkcs12PasswordString);
-                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromBytes(File.ReadAllBytes(pkcs12Path), "invalida" + pkcs12PasswordString);
+                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 Assert.IsFalse(responseSigner[0].isExito(), "Se firmó con la clave invalida");
             }
             catch (Exception e)
@@ -190,12 +189,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
                     char c = pkcs12PasswordString[j];
                     securePassword.AppendChar(c);
                 }
-                CertificateConfiguration certicate = new CertificateFromKeyStore(new X509Certificate2(File.ReadAllBytes(pkcs12Path), securePassword));
-                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromKeyStore(new X509Certificate2(File.ReadAllBytes(pkcs12Path), securePassword));
+                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 if (!responseSigner[0].isExito())
                     Assert.IsTrue(responseSigner[0].isExito(), "Mensaje: " + responseSigner[0].getMessageResponse().First.Value.getMensaje() + " Código: " + responseSigner[0].getMessageResponse().First.Value.getCodigo());
                 else
@@ -215,12 +214,12 @@ namespace TestProject1.source.co.com.lorvoro.sign.xmlTest
             try
             {
                 CertificateManagement selectCert = new CertificateManagement();
-                CertificateConfiguration certicate = new CertificateFromKeyStore(selectCert.selectCertificate());
-                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certicate, elements);
+                CertificateConfiguration certificate = new CertificateFromKeyStore(selectCert.selectCertificate());
+                SignatureParameters signParameters = new XmlParameters(UtilsSign.loadData2Sign(fileToSignPath, fileToSignName), revocationVerify, certificate, elements);
                 List<SignatureParameters> signParams = new List<SignatureParameters>();
                 signParams.Add(signParameters);
-                Sign signerProccess = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
-                List<ProcessResponseSign> responseSigner = signerProccess.signData();
+                Sign signer = SignFactory.getSigner(SignFactory.XMLEnveloping, signParams);
+                List<ProcessResponseSign> responseSigner = signer.signData();
                 if (!responseSigner[0].isExito())
                     Assert.IsTrue(responseSigner[0].isExito(), "Mensaje: " + responseSigner[0].getMessageResponse().First.Value.getMensaje() + " Código: " + responseSigner[0].getMessageResponse().First.Value.getCodigo());
                 else
