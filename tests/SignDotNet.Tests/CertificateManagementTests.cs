@@ -12,7 +12,6 @@ using co.com.lorvoro.keystore;
 using co.com.lorvoro.sign;
 using co.com.lorvoro.sign.certificate;
 using co.com.lorvoro.sign.pkcs7;
-using Org.BouncyCastle.Pkcs;
 using NUnit.Framework;
 
 namespace SignDotNet.Tests
@@ -105,14 +104,7 @@ namespace SignDotNet.Tests
             Directory.CreateDirectory(trust);
             String hash = Run("openssl", "x509 -inform DER -hash -noout -in " + Env.Pki.CaCertPath).Trim();
             File.WriteAllText(Path.Combine(trust, hash + ".0"), "-----BEGIN CERTIFICATE-----\n" + Convert.ToBase64String(File.ReadAllBytes(Env.Pki.CaCertPath), Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
-            // The test PKI's file holds the CA too, in no fixed order, and certmgr then at times keeps the
-            // key with the wrong certificate: import a file that holds the signer alone.
-            Pkcs12Store alone = new Pkcs12StoreBuilder().SetUseDerEncoding(true).Build();
-            alone.SetKeyEntry("firmante", new AsymmetricKeyEntry(Env.Pki.Signer.Key), new[] { new X509CertificateEntry(Env.Pki.Signer.Cert) });
-            String p12 = Path.Combine(Path.GetTempPath(), storeName + ".p12");
-            using (FileStream fs = File.Create(p12)) alone.Save(fs, Env.Pki.Password.ToCharArray(), new Org.BouncyCastle.Security.SecureRandom());
-            Run("certmgr", "-add -c -p " + Env.Pki.Password + " My " + p12);
-            File.Delete(p12);
+            Run("certmgr", "-add -c -p " + Env.Pki.Password + " My " + Env.Pki.SignerP12);
             X509Store personal = new X509Store("MY", StoreLocation.CurrentUser);
             personal.Open(OpenFlags.ReadWrite);
             personal.Add(new X509Certificate2(signer.RawData));
