@@ -8,6 +8,7 @@ using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
@@ -145,7 +146,20 @@ namespace StubServers
         {
             var kg = new RsaKeyPairGenerator();
             kg.Init(new KeyGenerationParameters(Rnd, 2048));
-            return kg.GenerateKeyPair();
+            // Mono's certificate store pads a private exponent shorter than its modulus (or a CRT value
+            // shorter than its prime) with a zero byte, and then drops the key of a certificate it
+            // reads back: take only keys whose values fill their lengths.
+            while (true)
+            {
+                AsymmetricCipherKeyPair kp = kg.GenerateKeyPair();
+                var k = (RsaPrivateCrtKeyParameters)kp.Private;
+                int half = k.P.BitLength + 7 >> 3;
+                if (k.Exponent.BitLength + 7 >> 3 == k.Modulus.BitLength + 7 >> 3 && k.DP.BitLength + 7 >> 3 == half
+                    && k.DQ.BitLength + 7 >> 3 == half && k.QInv.BitLength + 7 >> 3 == half)
+                {
+                    return kp;
+                }
+            }
         }
 
         static X509Name Name(params string[] parts)
