@@ -153,13 +153,17 @@ namespace StubServers
             {
                 AsymmetricCipherKeyPair kp = kg.GenerateKeyPair();
                 var k = (RsaPrivateCrtKeyParameters)kp.Private;
-                int half = k.P.BitLength + 7 >> 3;
-                if (k.Exponent.BitLength + 7 >> 3 == k.Modulus.BitLength + 7 >> 3 && k.DP.BitLength + 7 >> 3 == half
-                    && k.DQ.BitLength + 7 >> 3 == half && k.QInv.BitLength + 7 >> 3 == half)
+                int half = Bytes(k.P);
+                if (Bytes(k.Exponent) == Bytes(k.Modulus) && Bytes(k.DP) == half && Bytes(k.DQ) == half && Bytes(k.QInv) == half)
                 {
                     return kp;
                 }
             }
+        }
+
+        static int Bytes(BigInteger value)
+        {
+            return (value.BitLength + 7) / 8;
         }
 
         static X509Name Name(params string[] parts)
